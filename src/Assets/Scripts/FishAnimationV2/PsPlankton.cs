@@ -1,0 +1,7 @@
+namespace ValbeZo
+{
+    internal class PsPlankton : PsGameFieldObjectBase
+    {
+
+    }
+}

@@ -1,0 +1,12 @@
+using Belvatix.Global;
+
+namespace Belvatix.Platform
+{
+	abstract class SpPlatformMobile : SpPlatform
+	{
+		protected SpPlatformMobile()
+		{
+			
+		}
+	}
+}
