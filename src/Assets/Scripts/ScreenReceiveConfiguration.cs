@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
+using Belvatix;
 using Belvatix.Debug;
 using Belvatix.Global;
 using Belvatix.Audio;

@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using Belvatix.Audio;
 using Belvatix.Global;
-using MiniJSON;
-using SimonPopEnums;
 
 namespace Belvatix.Platform
 {

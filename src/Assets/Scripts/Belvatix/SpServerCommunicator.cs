@@ -108,7 +108,7 @@ namespace Belvatix.Network
                 }
                 else
                 {
-                    _infStream.Resetup(inStream);
+                    _infStream = new InflaterInputStream(inStream);
                 }
 
                 try

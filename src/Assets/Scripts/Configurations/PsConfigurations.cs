@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Belvatix.Global;
-using DynamicFileKeyNames;
-using Plasma;
 using Belvatix;
 using Belvatix.Debug;
 using Belvatix.Platform;

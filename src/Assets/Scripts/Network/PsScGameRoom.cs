@@ -6,10 +6,7 @@ using System.Collections;
 using Belvatix;
 using Belvatix.Global;
 using Belvatix.Debug;
-using Belvatix.Time;
 using Belvatix.Network;
-using Belvatix.ActionModel;
-using Belvatix.Network.Model;
 
 namespace ValbeZo
 {

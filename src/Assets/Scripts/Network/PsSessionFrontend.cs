@@ -2,12 +2,8 @@ using UnityEngine;
 
 using Belvatix;
 using Belvatix.Global;
-using Belvatix.Ui;
 using Belvatix.Debug;
-using Belvatix.Time;
 using Belvatix.Network;
-using Belvatix.ActionModel;
-using Belvatix.Network.Model;
 
 namespace ValbeZo
 {

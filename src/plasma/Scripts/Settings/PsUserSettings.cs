@@ -1,6 +1,5 @@
 namespace ValbeZo {
 	using UnityEngine;
-	using Belvatix.Core;
 	using Belvatix.Global;
 	using Belvatix;
 

@@ -1,3 +1,4 @@
+using Belvatix;
 using Belvatix.Audio;
 using Belvatix.Debug;
 using Belvatix.Global;

@@ -1,6 +1,5 @@
 using Belvatix.Debug;
 using Belvatix.Global;
-using Belvatix.Tween;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,10 +1,8 @@
 using Belvatix;
 using Belvatix.Debug;
 using Belvatix.Global;
-using Belvatix.Localization;
 using Belvatix.Network;
 using Belvatix.Platform;
-using Belvatix.Tween;
 using System;
 using System.Collections;
 using System.Collections.Generic;

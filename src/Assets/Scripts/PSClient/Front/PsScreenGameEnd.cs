@@ -1,11 +1,8 @@
 using Belvatix;
 using Belvatix.Debug;
 using Belvatix.Global;
-using Belvatix.Localization;
 using Belvatix.Network;
 using Belvatix.Platform;
-using Belvatix.Tween;
-using Stores;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

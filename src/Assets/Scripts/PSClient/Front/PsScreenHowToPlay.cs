@@ -1,5 +1,4 @@
 using Belvatix.Global;
-using Belvatix.Tween;
 using UnityEngine;
 
 namespace ValbeZo

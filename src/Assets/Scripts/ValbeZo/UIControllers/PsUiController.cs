@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ValbeZo.Utils;
 using Belvatix.Debug;
 using Belvatix.Global;
 using UnityEngine;

@@ -5,7 +5,6 @@ using System.Linq;
 using Belvatix.Debug;
 using UnityEngine;
 using UnityEngine.UI;
-using ValbeZo.Utils;
 using Belvatix.Platform;
 
 namespace ValbeZo

@@ -1,5 +1,4 @@
 using Belvatix.Global;
-using Spine.Unity;
 using System.Collections;
 using UnityEngine;
 

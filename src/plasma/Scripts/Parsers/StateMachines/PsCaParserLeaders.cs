@@ -4,8 +4,7 @@ using System.Collections.Generic;
 
 using Belvatix;
 
-using SimpleDebugTags;
-using StarCrushGameFieldManager;
+using static ValbeZo.StarCrushGameFieldManager;
 
 namespace ValbeZo {
 	class PsCaParserLeaders : PsCharArrayParser {

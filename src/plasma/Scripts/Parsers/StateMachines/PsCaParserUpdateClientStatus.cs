@@ -1,4 +1,3 @@
-using SimpleDebugTags;
 
 namespace ValbeZo {
 	class PsClientGameRoomStatus {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 
-using SimpleDebugTags;
 
 namespace ValbeZo {
 	class PsCaParserUpdateGameZone : PsCharArrayParser {

@@ -3,7 +3,6 @@ using UnityEngine;
 using Belvatix;
 
 
-using SimpleDebugTags;
 
 namespace ValbeZo {
 	class PsCaParserUpdateGameZoneMod : PsCharArrayParser {

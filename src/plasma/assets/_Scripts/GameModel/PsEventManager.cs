@@ -1,6 +1,5 @@
 using UnityEngine;
 using Belvatix.Debug;
-using Belvatix.Replay;
 using Belvatix.Global;
 using Belvatix;
 using Belvatix.Network;

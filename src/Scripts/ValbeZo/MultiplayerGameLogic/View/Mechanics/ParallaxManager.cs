@@ -1,5 +1,4 @@
 using UnityEngine;
-using Belvatix.PlatformSystem;
 
 namespace ValbeZo
 {

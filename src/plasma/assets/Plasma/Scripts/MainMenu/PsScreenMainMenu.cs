@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Belvatix;
 using Belvatix.Global;
-using Belvatix.Utils;
 using Belvatix.Audio;
 using Belvatix.Platform;
 using Belvatix.Debug;
@@ -201,7 +200,7 @@ namespace ValbeZo
 			var screenShop = (PsScreenShop)SpScriptSingleton<PsUiController>.sharedInstance
 				.PushScreenType(Type.Shop, true);
 
-			screenShop.Init(ResourceType.VIP, _headerView);
+			screenShop.Init(ResourceType.VIP, _headerView, null);
 		}
 
 		public void OnBtnClickShowFishAbilities()

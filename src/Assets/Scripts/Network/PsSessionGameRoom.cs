@@ -1,0 +1,98 @@
+using UnityEngine;
+
+using Belvatix;
+using Belvatix.Global;
+using Belvatix.Network;
+
+namespace ValbeZo
+{
+    /// <summary>The session with the game server of one battle.</summary>
+    class PsSessionGameRoom : SpSession
+    {
+        private float _pingSentTime = -1f;
+        private float _lastPingTime;
+
+        /// <summary>Makes the communicator for the game server the front-end gave.</summary>
+        public void Init(string hostIp, string hostDomain, int port, string roomGuid, bool isNeedUdpSupport)
+        {
+            string clientGuid = PsSessionController.sharedInstance.frontend.clientSessionGuid;
+            _communicator = new PsScGameRoom(hostIp, hostDomain, port, roomGuid, clientGuid, isNeedUdpSupport);
+        }
+
+        protected override void SubscribeServerEvents()
+        {
+            SpEventDispatcher.sharedInstance.Subscribe("on_got_gs_start_game", OnGotGsStartGame);
+            SpEventDispatcher.sharedInstance.Subscribe("on_got_gs_pong", OnGotGsPong);
+            SpEventDispatcher.sharedInstance.Subscribe("on_gs_reconnect", OnGsReconnect);
+            SpEventDispatcher.sharedInstance.Subscribe("on_got_gs_will_close_session", OnGotGsWillCloseSession);
+        }
+
+        protected override void UnsubscribeServerEvents()
+        {
+            SpEventDispatcher.sharedInstance.Unsubscribe("on_got_gs_start_game", OnGotGsStartGame);
+            SpEventDispatcher.sharedInstance.Unsubscribe("on_got_gs_pong", OnGotGsPong);
+            SpEventDispatcher.sharedInstance.Unsubscribe("on_gs_reconnect", OnGsReconnect);
+            SpEventDispatcher.sharedInstance.Unsubscribe("on_got_gs_will_close_session", OnGotGsWillCloseSession);
+        }
+
+        protected override void DoUpdate()
+        {
+            if (_pingSentTime < 0f || !isConnected)
+            {
+                return;
+            }
+            if (Time.realtimeSinceStartup - _lastPingTime >= PsGamePingReporter.sharedInstance.pingInterval)
+            {
+                _lastPingTime = Time.realtimeSinceStartup;
+                _pingSentTime = _lastPingTime;
+                _communicator.SendPing(_lastPingTime);
+            }
+        }
+
+        protected override void DoEnd()
+        {
+            if (_pingSentTime >= 0f)
+            {
+                PsGamePingReporter.sharedInstance.StopHandle();
+                _pingSentTime = -1f;
+            }
+        }
+
+        private void OnGotGsStartGame(SpEventParam param)
+        {
+            SpDataModel data = param.GetValue<SpAction>("reply").data;
+            PsScreenStarCrushGameBoard board = Object.FindObjectOfType<PsScreenStarCrushGameBoard>();
+            board.gameField.InitialGameFieldCreation(data);
+            board.Init(data["LeaderQuestData"], data.Contains("iMatchDuration") ? data.Get<int>("iMatchDuration") : -1);
+
+            PsGamePingReporter.sharedInstance.BeginHandle();
+            _lastPingTime = Time.realtimeSinceStartup;
+            _pingSentTime = _lastPingTime;
+            _communicator.SendPing(_lastPingTime);
+        }
+
+        private void OnGotGsPong(SpEventParam param)
+        {
+            float ping = Time.realtimeSinceStartup - _pingSentTime;
+            SpEventDispatcher.sharedInstance.Send("on_ping_val_got", "ping_val", ping);
+        }
+
+        private void OnGsReconnect(SpEventParam param)
+        {
+            SpDataModel data = param.GetValue<SpAction>("reply").data;
+            if (data.Get<bool>("bGameFinished"))
+            {
+                SpEventDispatcher.sharedInstance.Send("on_gs_reconnect_game_finished", false);
+            }
+            else
+            {
+                SpEventDispatcher.sharedInstance.Send("on_gs_reconnect_game_continue", false);
+            }
+        }
+
+        private void OnGotGsWillCloseSession(SpEventParam param)
+        {
+            PsSessionController.sharedInstance.StopSession(PsSessionController.SessionType.GameRoom);
+        }
+    }
+}
