@@ -117,15 +117,33 @@ namespace UnityEngine
             return t.IsSerializable || t.IsDefined(typeof(SerializableAttribute), false);
         }
 
-        static void CopySerialized(object from, object to, Dictionary<Object, Object> map)
+        static void CopySerialized(object from, object to, Dictionary<Object, Object> map, int depth = 0)
         {
             foreach (FieldInfo f in SerializedFields(from.GetType()))
             {
-                f.SetValue(to, CloneValue(f.GetValue(from), map));
+                f.SetValue(to, CloneValue(f.GetValue(from), map, depth) ?? DefaultValue(f.FieldType, depth));
             }
         }
 
-        static object CloneValue(object value, Dictionary<Object, Object> map)
+        /// <summary>As Unity deserializes: a serialized array, list or plain class is never null.</summary>
+        static object DefaultValue(Type t, int depth)
+        {
+            if (depth > 7 || typeof(Object).IsAssignableFrom(t) || t == typeof(string)) return null;
+            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+            if (t.IsClass && !t.IsAbstract)
+            {
+                object value = Activator.CreateInstance(t, true);
+                foreach (FieldInfo f in SerializedFields(t))
+                {
+                    if (f.GetValue(value) == null) f.SetValue(value, DefaultValue(f.FieldType, depth + 1));
+                }
+                return value;
+            }
+            return null;
+        }
+
+        static object CloneValue(object value, Dictionary<Object, Object> map, int depth = 0)
         {
             if (value == null) return null;
             Type t = value.GetType();
@@ -158,7 +176,7 @@ namespace UnityEngine
             }
             if (t.IsValueType && !HasReferences(t)) return value;
             object clone = t.IsValueType ? Activator.CreateInstance(t) : Activator.CreateInstance(t, true);
-            CopySerialized(value, clone, map);
+            CopySerialized(value, clone, map, depth + 1);
             return clone;
         }
 

@@ -22,6 +22,9 @@ namespace Belvatix.Network
         private SpSocketBase.ConnectionType _connectionType = SpSocketBase.ConnectionType.IPv4;
         private string _debugLogStream = "server_communicator";
 
+        /// <summary>The host whose addresses tell whether this network has IPv6.</summary>
+        public static string ipv6ProbeHost = "google.com";
+
         public SpConnection(string hostIp, string hostDomain, int port, bool isUdpSupported)
         {
             _hostIP = hostIp;
@@ -32,7 +35,7 @@ namespace Belvatix.Network
             _monoBehaviour = _gameObject.AddComponent<CoroutineStarter>();
 
             _connectionType = SpSocketBase.ConnectionType.IPv4;
-            var hostEntry = Dns.GetHostEntry("google.com");
+            var hostEntry = Dns.GetHostEntry(ipv6ProbeHost);
             if (hostEntry != null) {
                 var addresses = hostEntry.AddressList;
                 foreach (var t in addresses)
