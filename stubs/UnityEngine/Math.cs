@@ -358,6 +358,8 @@ namespace UnityEngine
     {
         [SerializeField] List<Keyframe> m_Keys = new List<Keyframe>();
 
+        public AnimationCurve() { }
+
         public AnimationCurve(params Keyframe[] keys) { m_Keys.AddRange(keys); }
 
         public Keyframe[] keys

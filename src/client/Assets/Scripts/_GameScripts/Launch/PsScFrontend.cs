@@ -102,6 +102,7 @@ namespace ValbeZo
 
             // Client custom data
             RegisterEvent(ActionGetClientCustomData.ExpectedReply, "on_got_client_custom_data");
+            RegisterEvent(ActionSetClientCustomData.ExpectedReply, "on_got_save_client_custom_data_saved");
 
             RegisterEvent(ActionFeBuyWebItem.ExpectedReply, "on_got_fe_buy_web_item");
 

@@ -25,6 +25,7 @@ namespace ValbeZo
 		protected override void DoAwake()
 		{
 			SpScriptSingleton<SpEventDispatcher>.sharedInstance.Subscribe("on_auth_result", OnAuthorizationResultRecieved);
+			SpScriptSingleton<SpEventDispatcher>.sharedInstance.Subscribe("on_create_profile_result", OnProfileCreateCallback);
 			string userId = SpScriptSingleton<Belvatix.Platform.SpPlatformManager>.sharedInstance.userId;
 			string guidType = ((int)SpScriptSingleton<Belvatix.Platform.SpPlatformManager>.sharedInstance.platformType).ToString();
 
