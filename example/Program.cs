@@ -189,9 +189,19 @@ static class Program
         return go;
     }
 
+    /// <summary>A finger touches the object for a frame: the device sees input, the handlers are called after.</summary>
+    static void Touch(GameObject go)
+    {
+        Input.FeedMousePosition(go.transform.position);
+        Input.FeedKeyDown(KeyCode.Mouse0);
+        RunFor(FrameTime);
+        Input.FeedKeyUp(KeyCode.Mouse0);
+    }
+
     static void Click(string name)
     {
         GameObject go = Find(name);
+        Touch(go);
         Button b = go.GetComponent<Button>();
         Toggle t = go.GetComponent<Toggle>();
         bool done = b != null ? b.Press() : t != null ? t.Press() : false;
@@ -209,6 +219,7 @@ static class Program
     {
         InputField input = Find(name).GetComponent<InputField>();
         if (input == null) throw new ArgumentException(name + " is no input field");
+        Touch(input.gameObject);
         Console.WriteLine(input.Type(text) ? "typed into " + name : name + " cannot be typed into now");
         RunFor(FrameTime);
     }

@@ -17,6 +17,7 @@ namespace Belvatix.Network
         private TcpClient _tcpClient;
         private NetworkStream _stream;
         private ConnectionState _connectionState;
+        private bool _isWriteFailed;
         private bool _isWaitReply;
         private float _waitReplyDuration;
         private float _connectionTimeout = 30.0f;
@@ -57,6 +58,7 @@ namespace Belvatix.Network
             connectionType = conType;
             _connectionState = ConnectionState.Connecting;
             _isWaitReply = false;
+            _isWriteFailed = false;
             _inPackageBuffer.Clear();
             _readStream.SetLength(0);
             Loom.RunAsync(() => { EstablishConnection(host, port, conType); });
@@ -103,7 +105,7 @@ namespace Belvatix.Network
             catch (IOException ex)
             {
                 LogMessage("write failed: " + ex.Message);
-                _connectionState = ConnectionState.Failed;
+                _isWriteFailed = true;
                 return false;
             }
 
@@ -127,7 +129,7 @@ namespace Belvatix.Network
             try
             {
                 Socket socket = _tcpClient.Client;
-                if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
+                if (_isWriteFailed || (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0))
                 {
                     LogMessage("connection closed by the server");
                     _connectionState = ConnectionState.Failed;
