@@ -99,8 +99,9 @@ static class Program
                 case "wait": RunFor(Num(w[1])); break;
                 case "pause": _paused = true; PlayerLoop.SendApplicationPause(true); break;
                 case "resume": _paused = false; PlayerLoop.SendApplicationPause(false); break;
+                case "page": PageMessage(w[1], w[2], string.Join(" ", w.Skip(3))); break;
                 case "quit": return false;
-                default: Console.WriteLine("commands: screen, field, click NAME, type NAME TEXT, key KEYCODE, drag NAME DX DY [SECONDS], hold NAME SECONDS, wait SECONDS, pause, resume, quit"); break;
+                default: Console.WriteLine("commands: screen, field, click NAME, type NAME TEXT, key KEYCODE, drag NAME DX DY [SECONDS], hold NAME SECONDS, wait SECONDS, pause, resume, page OBJECT METHOD [TEXT], quit"); break;
             }
         }
         catch (Exception ex) when (ex is IndexOutOfRangeException || ex is FormatException || ex is ArgumentException)
@@ -229,6 +230,16 @@ static class Program
         Input.FeedKeyDown(key);
         RunFor(FrameTime);
         Input.FeedKeyUp(key);
+        RunFor(FrameTime);
+    }
+
+    /// <summary>What the web page around the player sends it: SendMessage(object, method, text).</summary>
+    static void PageMessage(string objectName, string method, string text)
+    {
+        GameObject go = GameObject.Find(objectName);
+        if (go == null) throw new ArgumentException("no object " + objectName);
+        go.SendMessage(method, text);
+        Console.WriteLine("the page sent " + method + " to " + objectName);
         RunFor(FrameTime);
     }
 

@@ -255,6 +255,15 @@ namespace UnityEngine
             }
             return null;
         }
+
+        /// <summary>Calls the method of that name on each MonoBehaviour of this object (as a WebGL page's SendMessage does).</summary>
+        public void SendMessage(string methodName, object value)
+        {
+            foreach (Component c in _components.ToArray())
+            {
+                if (c is MonoBehaviour) PlayerLoop.Call(c, methodName, value);
+            }
+        }
     }
 
     public class Component : Object

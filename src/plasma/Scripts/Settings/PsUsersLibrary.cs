@@ -14,14 +14,12 @@ namespace ValbeZo {
 	class PsUsersLibrary : SpScriptSingleton<PsUsersLibrary> {
 		Dictionary<string, PsUserSettings> _users = new Dictionary<string, PsUserSettings>();
 
-		/// <summary>The web page's friends: a JSON list of users (id, username, avatar_url, account_url, is_in_game, is_viewer).</summary>
+		/// <summary>The web page's friends: a JSON list of users (id, username, avatar_url, account_url, is_in_game, is_viewer); the viewer is listed among them.</summary>
 		public void ParseWebPageData(string jsonFriendList) {
 			JSONObject json = new JSONObject(jsonFriendList);
 			foreach (JSONObject item in json.list) {
 				PsUserSettings user = new PsUserSettings(item);
-				if (!user.isThisPlayer) {
-					user.SetIsInFriendsList();
-				}
+				user.SetIsInFriendsList();
 				_users[user.itemId] = user;
 			}
 			SpEventDispatcher.sharedInstance.Send("on_players_status_changed", false);
@@ -42,9 +40,7 @@ namespace ValbeZo {
 		public void DebugParseOnlinePlayersData(SpDataModel data) {
 			foreach (SpDataModel player in data.GetList("PlayerSet")) {
 				PsUserSettings user = new PsUserSettings(player);
-				if (!user.isThisPlayer) {
-					user.SetIsInFriendsList();
-				}
+				user.SetIsInFriendsList();
 				_users[user.itemId] = user;
 			}
 			SpEventDispatcher.sharedInstance.Send("on_players_status_changed", false);

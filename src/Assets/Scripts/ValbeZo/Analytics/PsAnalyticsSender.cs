@@ -77,7 +77,7 @@ namespace ValbeZo {
 
         void OnShowScreen(SpEventParam param) {
             string screenId = param.GetValue<string>("screen_id");
-            bool isMainMenu = screenId.Equals("scr_main_menu") && _isMainMenuAlreayShown == false;
+            bool isMainMenu = screenId.Equals("MainMenu") && _isMainMenuAlreayShown == false;
             if (isMainMenu) {
                 _isMainMenuAlreayShown = true;
                 TrySendEvent(CATEGORY_TECH, ACTION_INIT, LABEL_GAME, 0);

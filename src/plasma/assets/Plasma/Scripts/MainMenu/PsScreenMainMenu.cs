@@ -188,6 +188,13 @@ namespace ValbeZo
 			SpScriptSingleton<PsUiController>.sharedInstance.PushScreenType(Type.Ratings, true);
 		}
 
+		public void OnBtnClickFriends()
+		{
+			SpCommonAudioManager.PlayBtnClick();
+
+			SpScriptSingleton<PsUiController>.sharedInstance.PushScreenType(Type.FriendsList, true);
+		}
+
 		public void OnBtnClickAchievements()
 		{
 			SpCommonAudioManager.PlayBtnClick();
