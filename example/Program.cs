@@ -176,12 +176,15 @@ static class Program
 
     #region input
 
-    /// <summary>The active object of that name, on the shown screens first (top first), then anywhere.</summary>
+    /// <summary>
+    /// The active object of that name, on the shown screens first (top first), then anywhere; of several, the
+    /// one drawn last (on top), as a finger would hit it.
+    /// </summary>
     static GameObject Find(string name)
     {
         foreach (PsUiScreen s in Screens().Where(s => s.gameObject.activeInHierarchy))
         {
-            Transform found = s.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == name);
+            Transform found = s.GetComponentsInChildren<Transform>().LastOrDefault(t => t.name == name);
             if (found != null) return found.gameObject;
         }
         GameObject go = PlayerLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);

@@ -63,6 +63,19 @@ namespace GameServer
 
     static class Program
     {
+        /// <summary>Listens on the options' ports and runs the rooms (in the background).</summary>
+        internal static World Start(Options options)
+        {
+            SpCrc32.SetCrcType(SpCrc32.CrcType.Crc32c);
+            World world = new World(options);
+            EntryPoint entryPoint = new EntryPoint(options);
+            Net.ListenTcp(options.Http, "entry point (HTTP, GET /PS_EntryPoint.xml, protocol " + options.Protocol + ")", entryPoint.Serve);
+            Net.ListenTcp(options.Fe, "front-end (TCP)", new Frontend(world).Serve);
+            new GameHost(world).Start(options.Gs);
+            new Thread(world.RunRooms) { IsBackground = true }.Start();
+            return world;
+        }
+
         static int Main(string[] args)
         {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
@@ -84,21 +97,16 @@ namespace GameServer
                 return 0;
             }
 
-            SpCrc32.SetCrcType(SpCrc32.CrcType.Crc32c);
-            World world = new World(options);
+            World world;
             try
             {
-                EntryPoint entryPoint = new EntryPoint(options);
-                Net.ListenTcp(options.Http, "entry point (HTTP, GET /PS_EntryPoint.xml, protocol " + options.Protocol + ")", entryPoint.Serve);
-                Net.ListenTcp(options.Fe, "front-end (TCP)", new Frontend(world).Serve);
-                new GameHost(world).Start(options.Gs);
+                world = Start(options);
             }
             catch (SocketException ex)
             {
                 Console.Error.WriteLine("cannot listen: " + ex.Message);
                 return 1;
             }
-            new Thread(world.RunRooms) { IsBackground = true }.Start();
             Log.Line("ready; console commands: shutdown SECONDS | error | invite DEVICEID | status | quit");
 
             string line;

@@ -70,6 +70,8 @@ namespace UnityEngine
 
         public TextAsset() : this(new byte[0]) { }
 
+        public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text)) { }
+
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
 
         public string text { get { return System.Text.Encoding.UTF8.GetString(_bytes).TrimStart('\uFEFF'); } }

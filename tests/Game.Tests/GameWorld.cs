@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Belvatix.Global;
 using Belvatix.Network;
 using UnityEngine;
+using UnityEngine.UI;
 using ValbeZo;
 using Xunit;
 
@@ -14,28 +17,95 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Runs the game as the start does: a fresh device, the start object, frames.</summary>
+    /// <summary>The servers' stand-in, on free ports of this machine, for the whole test run.</summary>
+    static class TestServer
+    {
+        static GameServer.Options _options;
+
+        public static GameServer.World world { get; private set; }
+
+        public static string entryPoint
+        {
+            get
+            {
+                if (_options == null)
+                {
+                    _options = new GameServer.Options { Http = GameWorld.FreePort(), Fe = GameWorld.FreePort(), Gs = GameWorld.FreePort() };
+                    world = GameServer.Program.Start(_options);
+                }
+                return "127.0.0.1:" + _options.Http + "/PS_EntryPoint.xml";
+            }
+        }
+    }
+
+    /// <summary>Runs the game as the start does: a device, the start object, frames.</summary>
     static class GameWorld
     {
-        /// <summary>A new device: no objects, no singletons, empty storage.</summary>
+        /// <summary>A new device: empty storage.</summary>
         public static void NewDevice(string language = "en")
         {
             PlayerLoop.Reset();
-            SpScriptSingleton<SpEventDispatcher>.Register(new SpEventDispatcher());
-            SpScriptSingleton<PsUsersLibrary>.Register(new PsUsersLibrary());
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "starcrush-tests", Guid.NewGuid().ToString("N"));
             Application.systemLanguage = language == "ru" ? SystemLanguage.Russian : SystemLanguage.English;
             Application.openedUrls.Clear();
-            SpConnection.ipv6ProbeHost = "localhost";
         }
 
-        /// <summary>The start: the start object from its prefab, then frames.</summary>
+        /// <summary>The start on this device: no objects, no singletons, the start object from its prefab, then frames.</summary>
+        public static void Boot(string entryPoint = null)
+        {
+            if (PsSessionController.hasInstance)
+            {
+                PsSessionController.sharedInstance.DisconnectAll();
+            }
+            PlayerLoop.Reset();
+            SpScriptSingleton<SpEventDispatcher>.Register(new SpEventDispatcher());
+            SpScriptSingleton<PsUsersLibrary>.Register(new PsUsersLibrary());
+            SpConnection.ipv6ProbeHost = "localhost";
+            SetField(Resources.Load<GameObject>("prefabs/screens/Login").GetComponent<PsScreenStarCrushLogin>(), "_remoteHostEntryPoint", entryPoint ?? "127.0.0.1:" + FreePort() + "/PS_EntryPoint.xml");
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("prefabs/scene/SetupScreenPlaces"));
+            Run(0.1f);
+        }
+
+        /// <summary>The start on a new device.</summary>
         public static void Start(string entryPoint = null)
         {
             NewDevice();
-            if (entryPoint != null) SetField(Resources.Load<GameObject>("prefabs/screens/Login").GetComponent<PsScreenStarCrushLogin>(), "_remoteHostEntryPoint", entryPoint);
-            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("prefabs/scene/SetupScreenPlaces"));
+            Boot(entryPoint);
+        }
+
+        /// <summary>The start on a new device against the servers' stand-in, on to the name's screen.</summary>
+        public static void StartOnline()
+        {
+            Start(TestServer.entryPoint);
+            RunUntil(() => Top.type == PsUiScreen.Type.EnterName);
             Run(0.1f);
+        }
+
+        /// <summary>A new player: named, through the configuration, on the main menu.</summary>
+        public static void LogInNew(string name = "Nemo")
+        {
+            StartOnline();
+            Find<InputField>("Name").Type(name);
+            Find<Button>("BtnOk").Press();
+            ToMainMenu();
+        }
+
+        /// <summary>Through the configuration (and its help pages, shown to players of few battles) to the main menu.</summary>
+        public static void ToMainMenu()
+        {
+            RunUntil(() => Top.type == PsUiScreen.Type.ReceiveGameConfiguration && Shown("BtnNext"));
+            Find<Button>("BtnNext").Press();
+            RunUntil(() => Top.type == PsUiScreen.Type.MainMenu);
+            Run(0.5f);
+        }
+
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
         }
 
         /// <summary>Runs frames for this much game time (the clock is the frames').</summary>
@@ -63,13 +133,21 @@ namespace Game.Tests
 
         public static PsUiScreen Top { get { return Screens.FirstOrDefault(); } }
 
-        /// <summary>The active object of that name on the top screen, or anywhere.</summary>
+        /// <summary>The active object of that name on the top screen, or anywhere; the one drawn last of several.</summary>
         public static GameObject Find(string name)
         {
-            return PlayerLoop.AllObjects().First(g => g.name == name && g.activeInHierarchy);
+            if (name.Contains("/"))
+            {
+                Transform t = Top.transform.Find(name);
+                return t != null && t.gameObject.activeInHierarchy ? t.gameObject : null;
+            }
+            Transform onTop = Top == null ? null : Top.GetComponentsInChildren<Transform>().LastOrDefault(t => t.name == name);
+            return onTop != null ? onTop.gameObject : PlayerLoop.AllObjects().LastOrDefault(g => g.name == name && g.activeInHierarchy);
         }
 
         public static T Find<T>(string name) { return Find(name).GetComponent<T>(); }
+
+        public static bool Shown(string name) { return Find(name) != null; }
 
         public static object GetField(object obj, string name)
         {

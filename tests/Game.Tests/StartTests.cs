@@ -16,20 +16,11 @@ namespace Game.Tests
     /// <summary>Jobs 1, 2, 24, 25, 30: the start, the entry point, sound, localization, the platform.</summary>
     public class StartTests
     {
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         /// <summary>Serves one entry point document until disposed.</summary>
         sealed class EntryPoint : IDisposable
         {
             readonly HttpListener _listener = new HttpListener();
-            public readonly int port = FreePort();
+            public readonly int port = GameWorld.FreePort();
 
             public EntryPoint(string xml)
             {
@@ -98,7 +89,7 @@ namespace Game.Tests
         [Fact]
         public void NoEntryPointShowsTheRetryTextThenTheNoInternetMessage()
         {
-            GameWorld.Start("127.0.0.1:" + FreePort() + "/PS_EntryPoint.xml");
+            GameWorld.Start();
             GameWorld.RunUntil(() => GameObject.Find("Message(Clone)") != null, 10f, 0.25f);
             Assert.StartsWith(PsLocalization.sharedInstance["connection_attempt"], GameObject.Find("Message(Clone)").GetComponent<TextMesh>().text);
 
