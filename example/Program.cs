@@ -107,6 +107,10 @@ static class Program
         {
             Console.WriteLine("? " + ex.Message);
         }
+        catch (Exception ex)
+        {
+            Debug.LogException(ex);
+        }
         return true;
     }
 
@@ -125,7 +129,7 @@ static class Program
     static void PrintScreen()
     {
         StringBuilder sb = new StringBuilder();
-        PsUiScreen[] screens = Screens().ToArray();
+        PsUiScreen[] screens = Screens().Where(s => s != null).ToArray();
         sb.AppendLine("screens: " + string.Join(" < ", screens.Select(s => s.type.ToString())) + (screens.Length > 0 ? "  (top first)" : ""));
         foreach (PsUiScreen s in screens.Where(s => s.gameObject.activeInHierarchy))
         {
@@ -182,7 +186,7 @@ static class Program
     /// </summary>
     static GameObject Find(string name)
     {
-        foreach (PsUiScreen s in Screens().Where(s => s.gameObject.activeInHierarchy))
+        foreach (PsUiScreen s in Screens().Where(s => s != null && s.gameObject.activeInHierarchy))
         {
             Transform found = s.GetComponentsInChildren<Transform>().LastOrDefault(t => t.name == name);
             if (found != null) return found.gameObject;

@@ -5,7 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Belvatix.Global;
 using Belvatix.Network;
 using UnityEngine;
@@ -17,6 +19,34 @@ using Xunit;
 
 namespace Game.Tests
 {
+    /// <summary>Serves one entry point document until disposed.</summary>
+    internal sealed class EntryPoint : IDisposable
+    {
+        readonly HttpListener _listener = new HttpListener();
+        public readonly int port = GameWorld.FreePort();
+
+        public EntryPoint(string xml)
+        {
+            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            _listener.Start();
+            Task.Run(async () =>
+            {
+                while (_listener.IsListening)
+                {
+                    HttpListenerContext c;
+                    try { c = await _listener.GetContextAsync(); } catch (Exception) { return; }
+                    byte[] body = Encoding.UTF8.GetBytes(xml);
+                    c.Response.OutputStream.Write(body, 0, body.Length);
+                    c.Response.Close();
+                }
+            });
+        }
+
+        public string address { get { return "127.0.0.1:" + port + "/PS_EntryPoint.xml"; } }
+
+        public void Dispose() { _listener.Stop(); }
+    }
+
     /// <summary>The servers' stand-in, on free ports of this machine, for the whole test run.</summary>
     static class TestServer
     {

@@ -16,34 +16,6 @@ namespace Game.Tests
     /// <summary>Jobs 1, 2, 24, 25, 30: the start, the entry point, sound, localization, the platform.</summary>
     public class StartTests
     {
-        /// <summary>Serves one entry point document until disposed.</summary>
-        sealed class EntryPoint : IDisposable
-        {
-            readonly HttpListener _listener = new HttpListener();
-            public readonly int port = GameWorld.FreePort();
-
-            public EntryPoint(string xml)
-            {
-                _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                _listener.Start();
-                Task.Run(async () =>
-                {
-                    while (_listener.IsListening)
-                    {
-                        HttpListenerContext c;
-                        try { c = await _listener.GetContextAsync(); } catch (Exception) { return; }
-                        byte[] body = Encoding.UTF8.GetBytes(xml);
-                        c.Response.OutputStream.Write(body, 0, body.Length);
-                        c.Response.Close();
-                    }
-                });
-            }
-
-            public string address { get { return "127.0.0.1:" + port + "/PS_EntryPoint.xml"; } }
-
-            public void Dispose() { _listener.Stop(); }
-        }
-
         static string Server(string version, int port, int weight)
         {
             return "<Server><sProtocolVersion Value=\"" + version + "\"/><sIp Value=\"127.0.0.1\"/><sHostname Value=\"localhost\"/><iPort Value=\"" + port
