@@ -108,6 +108,10 @@ static class Program
         {
             Console.WriteLine("? " + ex.Message);
         }
+        catch (Exception ex)
+        {
+            Debug.LogException(ex);
+        }
         return true;
     }
 
@@ -126,7 +130,7 @@ static class Program
     static void PrintScreen()
     {
         StringBuilder sb = new StringBuilder();
-        PsUiScreen[] screens = Screens().ToArray();
+        PsUiScreen[] screens = Screens().Where(s => s != null).ToArray();
         sb.AppendLine("screens: " + string.Join(" < ", screens.Select(s => s.type.ToString())) + (screens.Length > 0 ? "  (top first)" : ""));
         foreach (PsUiScreen s in screens.Where(s => s.gameObject.activeInHierarchy))
         {
@@ -177,12 +181,15 @@ static class Program
 
     #region input
 
-    /// <summary>The active object of that name, on the shown screens first (top first), then anywhere.</summary>
+    /// <summary>
+    /// The active object of that name, on the shown screens first (top first), then anywhere; of several, the
+    /// one drawn last (on top), as a finger would hit it.
+    /// </summary>
     static GameObject Find(string name)
     {
-        foreach (PsUiScreen s in Screens().Where(s => s.gameObject.activeInHierarchy))
+        foreach (PsUiScreen s in Screens().Where(s => s != null && s.gameObject.activeInHierarchy))
         {
-            Transform found = s.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == name);
+            Transform found = s.GetComponentsInChildren<Transform>().LastOrDefault(t => t.name == name);
             if (found != null) return found.gameObject;
         }
         GameObject go = PlayerLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
