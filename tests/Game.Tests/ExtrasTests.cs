@@ -1,12 +1,159 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
 using Belvatix.Global;
+using Belvatix.Network;
+using Belvatix.Platform;
 using Belvatix.Scenario;
 using UnityEngine;
 using UnityEngine.UI;
+using ValbeZo;
 using Xunit;
 
 namespace Game.Tests
 {
+    /// <summary>Jobs 26, 27, 29: analytics, ads, friends and the web page's events, against the servers' stand-in.</summary>
+    public class ExtrasTests
+    {
+        /// <summary>A friend's device on the front-end: a bare socket that creates its profile and logs in.</summary>
+        internal sealed class FriendDevice : IDisposable
+        {
+            readonly TcpClient _tcp = new TcpClient("127.0.0.1", TestServer.world.Options.Fe) { ReceiveTimeout = 10000 };
+            readonly SpPackageProcessHelper _helper = new SpPackageProcessHelper();
+            readonly List<byte> _received = new List<byte>();
+            public readonly string id = Guid.NewGuid().ToString("N");
+
+            public FriendDevice(string name)
+            {
+                ActionFeCreateProfile create = new ActionFeCreateProfile(name);
+                create.AddGuid("10", id, "sAuthKey", string.Empty);
+                create.PackAllLogins();
+                create.AddLocale("en");
+                Send(create);
+                Receive("CFEServerActionCreateProfile");
+                ActionFeLogin login = new ActionFeLogin();
+                login.AddGuid("10", id, "sAuthKey", string.Empty);
+                login.PackAllLogins();
+                Send(login);
+                Receive("CFEServerActionLogin");
+            }
+
+            public void Send(SpAction action)
+            {
+                byte[] bytes = new SpPackage(action.ToString(), _helper).GetBytes();
+                _tcp.GetStream().Write(bytes, 0, bytes.Length);
+            }
+
+            /// <summary>The next message of that action (those before it are skipped).</summary>
+            public string Receive(string action)
+            {
+                byte[] buffer = new byte[8192];
+                while (true)
+                {
+                    byte[] data = _received.ToArray();
+                    int index = 0, used = 0;
+                    SpPackage package = new SpPackage(_helper);
+                    string found = null;
+                    while (found == null && package.Extract(data, data.Length, ref index))
+                    {
+                        used = index;
+                        string text = Encoding.UTF8.GetString(package.dataBytes);
+                        if (text.Contains("sAction=\"" + action + "\"")) found = text;
+                        package = new SpPackage(_helper);
+                    }
+                    _received.RemoveRange(0, used);
+                    if (found != null) return found;
+                    int n = _tcp.GetStream().Read(buffer, 0, buffer.Length);
+                    Assert.True(n > 0, "the front-end closed the connection");
+                    _received.AddRange(buffer.Take(n));
+                }
+            }
+
+            public void Dispose() { _tcp.Close(); }
+        }
+
+        static List<string> Calls() { lock (AnalyticsRecord.calls) return AnalyticsRecord.calls.ToList(); }
+
+        [Fact]
+        public void LoginAndAPurchaseAttemptReachTheAnalyticsSdks()
+        {
+            lock (AnalyticsRecord.calls) AnalyticsRecord.calls.Clear();
+            GameWorld.LogInNew();
+            Assert.Contains("fb activate app", Calls());
+            Assert.Contains(Calls(), c => c.StartsWith("adjust start"));
+            Assert.Contains(Calls(), c => c.StartsWith("ga event OpenDialog/MainMenu/"));
+            Assert.Contains(Calls(), c => c.StartsWith("ga event Tech/Init/game/0"));
+            Assert.True((bool)GameWorld.GetField(PsAnalyticsSender.sharedInstance, "_isMainMenuAlreayShown"));
+
+            for (int i = 0; i < 2; i++)
+            {
+                GameWorld.Find<Button>("ArrowRight").Press();
+                GameWorld.Run(1f);
+            }
+            GameWorld.Find<Button>("BtnPlay").Press();
+            GameWorld.RunUntil(() => Calls().Any(c => c.StartsWith("ga event Shop/Reject_PaymentDeclined/")));
+            Assert.Contains(Calls(), c => c.StartsWith("ga event Shop/Start/com.example.game.fish3/"));
+        }
+
+        [Fact]
+        public void FriendsListShowsTheFriendsByTheirServerInfoAndInvitesThem()
+        {
+            GameWorld.LogInNew("Nemo");
+            using (FriendDevice dory = new FriendDevice("Dory"))
+            {
+                lock (TestServer.world.Gate) TestServer.world.ProfileOf(dory.id).Rating = 1200;
+                string me = SystemInfo.deviceUniqueIdentifier;
+                GameObject.Find("PsWebPageEventsListener").SendMessage("GetFriendList", "[" + WebUser(me, "nemo", true) + "," + WebUser(dory.id, "dory", false) + "]");
+                GameWorld.Find<Button>("BtnFriends").Press();
+                GameWorld.RunUntil(() => GameWorld.Top.GetComponentsInChildren<PsFriendItem>().Length == 2);
+
+                PsFriendItem[] items = GameWorld.Top.GetComponentsInChildren<PsFriendItem>();
+                Assert.Equal(new[] { "dory", "1200", "1" }, new[] { "Name", "Rating", "Rank" }.Select(n => items[0].transform.Find(n).GetComponent<Text>().text));
+                Assert.Equal(5, GameWorld.Top.GetComponentsInChildren<PsFriendItemAdd>().Length);
+                Assert.False(items[1].transform.Find("Btn").gameObject.activeSelf);
+                Assert.True(items[0].transform.Find("Btn").GetComponent<Button>().Press());
+                Assert.Contains("<sDeviceGuid Value=\"" + me + "\"", dory.Receive("CFEServerEventGameInvite"));
+
+                List<string> log = new List<string>();
+                Action<string, string, LogType> onLog = (text, trace, type) => { lock (log) log.Add(text); };
+                Debug.logMessageReceived += onLog;
+                try
+                {
+                    dory.Send(new ActionFeGameInvite(0, me, 0, 1));
+                    GameWorld.RunUntil(() => { lock (log) return log.Contains("False " + dory.id); });
+                }
+                finally
+                {
+                    Debug.logMessageReceived -= onLog;
+                }
+            }
+        }
+
+        static string WebUser(string id, string name, bool isViewer)
+        {
+            return "{\"id\":\"" + id + "\",\"username\":\"" + name + "\",\"avatar_url\":\"\",\"account_url\":\"\",\"is_in_game\":true,\"is_viewer\":" + (isViewer ? "true" : "false") + "}";
+        }
+
+        [Fact]
+        public void WebPageParamsSetThePlatformAndItsInviteSendersAreAwarded()
+        {
+            GameWorld.LogInNew();
+            List<string> sent = new List<string>();
+            SpEventDispatcher.sharedInstance.Subscribe("on_request_sent", p => sent.Add(p.GetValue<SpAction>("reply").ToString()));
+            GameObject page = GameObject.Find("PsWebPageEventsListener");
+
+            page.SendMessage("GetInviteSenders", "[\"a1\",\"b2\"]");
+            Assert.Contains(sent, s => s.Contains("CClientActionSetAward") && s.Contains("<sGuidsPlayers Value=\"a1;b2;\""));
+
+            page.SendMessage("GetPageParams", "sPlatform=WEBGL&sUserID=u7&sAccessToken=t9&sProtocol=https");
+            SpPlatformManager platform = SpPlatformManager.sharedInstance;
+            Assert.Equal(SpPlatform.Type.tGuidType_WEBGLSTANDALONE, platform.platformType);
+            Assert.Equal(new[] { "u7", "t9", "https" }, new[] { platform.userId, platform.authKey, platform.webProtocol });
+        }
+    }
+
     /// <summary>Job 31: the debug tools and the scenario classes, placed as a scene would place them.</summary>
     public class DebugToolsTests
     {

@@ -88,6 +88,10 @@ namespace Game.Tests
                 PsSessionController.sharedInstance.DisconnectAll();
             }
             PlayerLoop.Reset();
+            foreach (string store in new[] { "_storeController", "_storeExtensionProvider" })
+            {
+                typeof(Belvatix.Platform.SpPmMobile).GetField(store, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            }
             SpScriptSingleton<SpEventDispatcher>.Register(new SpEventDispatcher());
             SpScriptSingleton<PsUsersLibrary>.Register(new PsUsersLibrary());
             SpConnection.ipv6ProbeHost = "localhost";
