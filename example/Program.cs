@@ -91,7 +91,7 @@ static class Program
             {
                 case "screen": PrintScreen(); break;
                 case "field": PrintField(); break;
-                case "click": Click(w[1]); break;
+                case "click": Click(w[1], w.Length > 2 ? int.Parse(w[2]) : 1); break;
                 case "type": TypeText(w[1], string.Join(" ", w.Skip(2))); break;
                 case "key": PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); break;
                 case "drag": Drag(w[1], Num(w[2]), Num(w[3]), w.Length > 4 ? Num(w[4]) : 1f); break;
@@ -100,7 +100,7 @@ static class Program
                 case "pause": _paused = true; PlayerLoop.SendApplicationPause(true); break;
                 case "resume": _paused = false; PlayerLoop.SendApplicationPause(false); break;
                 case "quit": return false;
-                default: Console.WriteLine("commands: screen, field, click NAME, type NAME TEXT, key KEYCODE, drag NAME DX DY [SECONDS], hold NAME SECONDS, wait SECONDS, pause, resume, quit"); break;
+                default: Console.WriteLine("commands: screen, field, click NAME [N], type NAME TEXT, key KEYCODE, drag NAME DX DY [SECONDS], hold NAME SECONDS, wait SECONDS, pause, resume, quit"); break;
             }
         }
         catch (Exception ex) when (ex is IndexOutOfRangeException || ex is FormatException || ex is ArgumentException)
@@ -176,12 +176,12 @@ static class Program
 
     #region input
 
-    /// <summary>The active object of that name, on the shown screens first (top first), then anywhere.</summary>
-    static GameObject Find(string name)
+    /// <summary>The active object of that name (the nth one on a screen), on the shown screens first (top first), then anywhere.</summary>
+    static GameObject Find(string name, int nth = 1)
     {
         foreach (PsUiScreen s in Screens().Where(s => s.gameObject.activeInHierarchy))
         {
-            Transform found = s.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == name);
+            Transform found = s.GetComponentsInChildren<Transform>().Where(t => t.name == name).Skip(nth - 1).FirstOrDefault();
             if (found != null) return found.gameObject;
         }
         GameObject go = PlayerLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
@@ -198,9 +198,9 @@ static class Program
         Input.FeedKeyUp(KeyCode.Mouse0);
     }
 
-    static void Click(string name)
+    static void Click(string name, int nth)
     {
-        GameObject go = Find(name);
+        GameObject go = Find(name, nth);
         Touch(go);
         Button b = go.GetComponent<Button>();
         Toggle t = go.GetComponent<Toggle>();

@@ -51,10 +51,11 @@ namespace UnityEngine.Purchasing
 
     public class Product
     {
+        /// <summary>The metadata Unity's editor store gives every product.</summary>
         internal Product(ProductDefinition definition)
         {
             this.definition = definition;
-            metadata = new ProductMetadata();
+            metadata = new ProductMetadata { localizedPriceString = "$0.01", localizedTitle = "Fake title for " + definition.id, localizedDescription = "Fake description", localizedPrice = 0.01m };
         }
 
         public ProductDefinition definition { get; private set; }

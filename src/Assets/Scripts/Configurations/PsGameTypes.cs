@@ -1,11 +1,11 @@
 namespace ValbeZo
 {
-    /// <summary>Resource and shop types, as the front-end numbers them.</summary>
+    /// <summary>Resource and shop types, as the front-end numbers them; the coin shop is 0 (PsScreenShop.Init).</summary>
     public enum ResourceType
     {
-        SHIP = 0,
+        MONEY_PREMIUM = 0,
         VIP = 1,
-        MONEY_PREMIUM = 2,
+        SHIP = 2,
         MONEY_REAL = 3,
         COIN_ID = 4
     }

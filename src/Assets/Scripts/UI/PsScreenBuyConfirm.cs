@@ -29,6 +29,7 @@ namespace ValbeZo
             _vipText.text = vipText;
             _logo.sprite = logo;
             _countText.text = count.ToString();
+            _countText.gameObject.SetActive(vipText.Length == 0);
             _resIcon.sprite = resIcon;
             _onOk = onOk;
         }
