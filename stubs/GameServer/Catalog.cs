@@ -8,7 +8,7 @@ namespace GameServer
     /// <summary>Resource types and configuration types, numbered as the client numbers them (PsGameTypes.cs).</summary>
     static class Res
     {
-        public const int Ship = 0, Vip = 1, Coins = 2, RealMoney = 3, CoinId = 4;
+        public const int Ship = (int)ValbeZo.ResourceType.SHIP, Vip = (int)ValbeZo.ResourceType.VIP, Coins = (int)ValbeZo.ResourceType.MONEY_PREMIUM, RealMoney = (int)ValbeZo.ResourceType.MONEY_REAL, CoinId = (int)ValbeZo.ResourceType.COIN_ID;
         public const int ConfShips = 0, ConfVips = 1, ConfStatistics = 2, ConfResources = 3;
     }
 

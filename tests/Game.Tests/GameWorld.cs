@@ -27,6 +27,10 @@ namespace Game.Tests
             Application.systemLanguage = language == "ru" ? SystemLanguage.Russian : SystemLanguage.English;
             Application.openedUrls.Clear();
             SpConnection.ipv6ProbeHost = "localhost";
+            foreach (string store in new[] { "_storeController", "_storeExtensionProvider" })
+            {
+                typeof(Belvatix.Platform.SpPmMobile).GetField(store, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            }
         }
 
         /// <summary>The start: the start object from its prefab, then frames.</summary>
