@@ -129,6 +129,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnotherDevicesCodeLinksThisDeviceToThatProfile()
+        {
+            NewPlayer(_servers, "Alice");
+            OpenOptions();
+            Press("BtnLinkDevice");
+            Press("BtnGetCode");
+            GameWorld.RunUntil(() => Text("Code").Length > 0);
+            string code = Text("Code");
+
+            NewPlayer(_servers, "Bob");
+            OpenOptions();
+            Press("BtnLinkDevice");
+            GameWorld.Find<InputField>("CodeInput").Type(code);
+            Press("BtnLink");
+            GameWorld.RunUntil(() => GameWorld.Top.type == PsUiScreen.Type.MainMenu && Text("Header/Name") == "Alice");
+        }
+
+        [Fact]
         public void HowToPlayPagesAndCreditsCloseByThemselves()
         {
             NewPlayer(_servers);

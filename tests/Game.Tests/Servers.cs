@@ -7,7 +7,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The servers' stand-in (stubs/GameServer) as a child process on free ports of this machine.</summary>
+    /// <summary>
+    /// The servers' stand-in (stubs/GameServer) as a child process: the entry point on 127.0.0.1:8090, the second
+    /// address of config/server_list (the Options screen reloads the entry point from that list), the front-end and
+    /// the game server on free ports.
+    /// </summary>
     public sealed class Servers : IDisposable
     {
         readonly Process _process;
@@ -15,7 +19,7 @@ namespace Game.Tests
         public Servers()
         {
             ProcessStartInfo info = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true };
-            int http = FreePort();
+            const int http = 8090;
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
             foreach (string arg in new[] { "--http", http.ToString(), "--fe", FreePort().ToString(), "--gs", FreePort().ToString() }) info.ArgumentList.Add(arg);
             _process = Process.Start(info);
