@@ -91,7 +91,13 @@ static class Program
             {
                 case "screen": PrintScreen(); break;
                 case "field": PrintField(); break;
-                case "click": Click(w[1], w.Length > 2 ? int.Parse(w[2]) : 1); break;
+                case "click":
+                    {
+                        int nth = 1;
+                        bool hasNth = w.Length > 2 && int.TryParse(w[w.Length - 1], out nth);
+                        Click(string.Join(" ", w.Skip(1).Take(w.Length - (hasNth ? 2 : 1))), hasNth ? nth : 1);
+                        break;
+                    }
                 case "type": TypeText(w[1], string.Join(" ", w.Skip(2))); break;
                 case "key": PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); break;
                 case "drag": Drag(w[1], Num(w[2]), Num(w[3]), w.Length > 4 ? Num(w[4]) : 1f); break;
