@@ -93,9 +93,9 @@ static class Program
                 case "field": PrintField(); break;
                 case "click":
                     {
-                        int nth = 1;
+                        int nth = 0;
                         bool hasNth = w.Length > 2 && int.TryParse(w[w.Length - 1], out nth);
-                        Click(string.Join(" ", w.Skip(1).Take(w.Length - (hasNth ? 2 : 1))), hasNth ? nth : 1);
+                        Click(string.Join(" ", w.Skip(1).Take(w.Length - (hasNth ? 2 : 1))), nth);
                         break;
                     }
                 case "type": TypeText(w[1], string.Join(" ", w.Skip(2))); break;
@@ -112,6 +112,10 @@ static class Program
         catch (Exception ex) when (ex is IndexOutOfRangeException || ex is FormatException || ex is ArgumentException)
         {
             Console.WriteLine("? " + ex.Message);
+        }
+        catch (Exception ex)
+        {
+            Debug.LogException(ex);
         }
         return true;
     }
@@ -131,7 +135,7 @@ static class Program
     static void PrintScreen()
     {
         StringBuilder sb = new StringBuilder();
-        PsUiScreen[] screens = Screens().ToArray();
+        PsUiScreen[] screens = Screens().Where(s => s != null).ToArray();
         sb.AppendLine("screens: " + string.Join(" < ", screens.Select(s => s.type.ToString())) + (screens.Length > 0 ? "  (top first)" : ""));
         foreach (PsUiScreen s in screens.Where(s => s.gameObject.activeInHierarchy))
         {
@@ -182,12 +186,16 @@ static class Program
 
     #region input
 
-    /// <summary>The active object of that name (the nth one on a screen), on the shown screens first (top first), then anywhere.</summary>
-    static GameObject Find(string name, int nth = 1)
+    /// <summary>
+    /// The active object of that name, on the shown screens first (top first), then anywhere; of several, the
+    /// one drawn last (on top), as a finger would hit it, or the nth one as the screen lists them.
+    /// </summary>
+    static GameObject Find(string name, int nth = 0)
     {
-        foreach (PsUiScreen s in Screens().Where(s => s.gameObject.activeInHierarchy))
+        foreach (PsUiScreen s in Screens().Where(s => s != null && s.gameObject.activeInHierarchy))
         {
-            Transform found = s.GetComponentsInChildren<Transform>().Where(t => t.name == name).Skip(nth - 1).FirstOrDefault();
+            Transform[] named = s.GetComponentsInChildren<Transform>().Where(t => t.name == name).ToArray();
+            Transform found = nth > 0 ? named.Skip(nth - 1).FirstOrDefault() : named.LastOrDefault();
             if (found != null) return found.gameObject;
         }
         GameObject go = PlayerLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);

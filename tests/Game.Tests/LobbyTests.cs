@@ -1,5 +1,4 @@
 using System.Linq;
-using Belvatix.Audio;
 using UnityEngine;
 using UnityEngine.UI;
 using ValbeZo;
@@ -8,32 +7,17 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>Jobs 7, 10, 11, 12, 13, 14: the lobby screens, run from the start against the servers' stand-in.</summary>
-    public class LobbyTests : IClassFixture<Servers>
+    public class LobbyTests
     {
-        readonly Servers _servers;
-
-        public LobbyTests(Servers servers) { _servers = servers; }
-
-        /// <summary>A new player: the start, a name, the help, the main menu.</summary>
-        internal static void NewPlayer(Servers servers, string name = "Nemo")
-        {
-            GameWorld.Start(servers.entryPoint);
-            GameWorld.RunUntil(() => GameWorld.Top.type == PsUiScreen.Type.EnterName);
-            GameWorld.Find<InputField>("Name").Type(name);
-            GameWorld.Find<Button>("BtnOk").Press();
-            GameWorld.RunUntil(() => PlayerLoop.AllObjects().Any(g => g.name == "BtnNext" && g.activeInHierarchy));
-            GameWorld.Find<Button>("BtnNext").Press();
-            GameWorld.Run(0.5f);
-            Assert.Equal(PsUiScreen.Type.MainMenu, GameWorld.Top.type);
-        }
-
         internal static string Text(string path) { return GameWorld.Top.transform.Find(path).GetComponent<Text>().text; }
 
         internal static void Press(string path) { Assert.True(GameWorld.Top.transform.Find(path).GetComponent<Button>().Press(), path); }
 
-        /// <summary>Options, once it has reloaded the entry point.</summary>
+        /// <summary>Options, once it has reloaded the entry point (from a server list of the test's stand-in).</summary>
         static void OpenOptions()
         {
+            GameWorld.SetField(Resources.Load<GameObject>("prefabs/screens/Options").GetComponent<PsScreenOptions>(), "_serverList",
+                new TextAsset("{\"strings\": [{\"display_name\": \"Test\", \"value\": \"" + TestServer.entryPoint + "\"}]}"));
             Press("BtnOptions");
             GameWorld.Run(0.1f);
             GameWorld.RunUntil(() => !GameWorld.Top.isLocked);
@@ -50,7 +34,7 @@ namespace Game.Tests
         [Fact]
         public void MainMenuShowsTheHeaderAndTheFishTheArrowsAndTheInfoChoose()
         {
-            NewPlayer(_servers);
+            GameWorld.LogInNew();
             Assert.Equal("500", Text("Header/Coins"));
             Assert.Equal("Nemo", Text("Header/Name"));
             Assert.Equal("Piranha", Text("FishParams/Name"));
@@ -73,20 +57,22 @@ namespace Game.Tests
         [Fact]
         public void RatingShowsTheTableWithMyPlace()
         {
-            NewPlayer(_servers, "Dory");
-            Assert.True(GameWorld.Top.transform.Find("Header/Cup/Place").gameObject.activeSelf);
-            string place = Text("Header/Cup/Place");
+            GameWorld.LogInNew("Dory");
+            int place;
+            PsConfigurations.sharedInstance.GetUserRatingTable(PsUsersRatingTable.RatingType.Global, out place);
+            Assert.Equal(place <= 50, GameWorld.Top.transform.Find("Header/Cup/Place").gameObject.activeSelf);
             Press("BtnRatings");
             GameWorld.Run(0.2f);
             Assert.Equal(PsUiScreen.Type.Ratings, GameWorld.Top.type);
-            PsRatingItem mine = GameWorld.Top.GetComponentsInChildren<PsRatingItem>().Single(r => r.transform.Find("Name").GetComponent<Text>().text == "Dory");
-            Assert.Equal(place, mine.transform.Find("Place").GetComponent<Text>().text);
+            PsRatingItem mine = GameWorld.Top.GetComponentsInChildren<PsRatingItem>().Single(r => (bool)GameWorld.GetField(r, "_isI"));
+            Assert.Equal("Dory", mine.transform.Find("Name").GetComponent<Text>().text);
+            Assert.Equal(place.ToString(), mine.transform.Find("Place").GetComponent<Text>().text);
         }
 
         [Fact]
         public void OptionsSaveTheJoystickSwitchLanguageAndSoundAndOpenCredits()
         {
-            NewPlayer(_servers);
+            GameWorld.LogInNew();
             OpenOptions();
             GameWorld.Find<Toggle>("Dynamic").Press();
             GameWorld.Find<Toggle>("Right").Press();
@@ -114,7 +100,7 @@ namespace Game.Tests
         [Fact]
         public void LinkDeviceShowsACodeAndRefusesAWrongOne()
         {
-            NewPlayer(_servers);
+            GameWorld.LogInNew();
             OpenOptions();
             Press("BtnLinkDevice");
             Assert.Equal(PsUiScreen.Type.LinkDeviceToProfile, GameWorld.Top.type);
@@ -131,14 +117,14 @@ namespace Game.Tests
         [Fact]
         public void AnotherDevicesCodeLinksThisDeviceToThatProfile()
         {
-            NewPlayer(_servers, "Alice");
+            GameWorld.LogInNew("Alice");
             OpenOptions();
             Press("BtnLinkDevice");
             Press("BtnGetCode");
             GameWorld.RunUntil(() => Text("Code").Length > 0);
             string code = Text("Code");
 
-            NewPlayer(_servers, "Bob");
+            GameWorld.LogInNew("Bob");
             OpenOptions();
             Press("BtnLinkDevice");
             GameWorld.Find<InputField>("CodeInput").Type(code);
@@ -149,7 +135,7 @@ namespace Game.Tests
         [Fact]
         public void HowToPlayPagesAndCreditsCloseByThemselves()
         {
-            NewPlayer(_servers);
+            GameWorld.LogInNew();
             Press("BtnHowToPlay");
             GameWorld.Run(0.5f);
             PsSwipeHelps helps = GameWorld.Top.GetComponentInChildren<PsSwipeHelps>();
@@ -169,7 +155,7 @@ namespace Game.Tests
         [Fact]
         public void EscapeOnTheMainMenuAsksAndQuits()
         {
-            NewPlayer(_servers);
+            GameWorld.LogInNew();
             Escape();
             Assert.Equal(PsUiScreen.Type.ExitFromGameOnAndroid, GameWorld.Top.type);
             Escape();

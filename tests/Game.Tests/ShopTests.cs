@@ -9,12 +9,8 @@ using static Game.Tests.LobbyTests;
 namespace Game.Tests
 {
     /// <summary>Jobs 8, 9, 30: unlocking a fish, the shop, purchases with coins and with real money.</summary>
-    public class ShopTests : IClassFixture<Servers>
+    public class ShopTests
     {
-        readonly Servers _servers;
-
-        public ShopTests(Servers servers) { _servers = servers; }
-
         /// <summary>Asks the front-end for the profile and waits for its answer.</summary>
         static PsPlayerProfile ServerProfile()
         {
@@ -40,7 +36,7 @@ namespace Game.Tests
         [Fact]
         public void UnlockingAFishWithEnoughCoinsPaysTheServerAndMakesItPlayable()
         {
-            NewPlayer(_servers);
+            GameWorld.LogInNew();
             Press("Fishes/ArrowRight");
             GameWorld.Run(0.5f);
             Assert.Equal("Unlock", Text("BtnPlay/Label"));
@@ -53,7 +49,7 @@ namespace Game.Tests
         [Fact]
         public void WithoutEnoughCoinsTheCoinShopOpensAtAPackThatCoversThePrice()
         {
-            NewPlayer(_servers);
+            GameWorld.LogInNew();
             OpenVipShop();
             Buy(1);
             GameWorld.RunUntil(() => GameWorld.Top.type == PsUiScreen.Type.BuyConfirm);
@@ -75,7 +71,7 @@ namespace Game.Tests
         [Fact]
         public void VipBoughtWithCoinsShowsBuyConfirmAndTheVipTimer()
         {
-            NewPlayer(_servers);
+            GameWorld.LogInNew();
             OpenVipShop();
             Buy(0);
             GameWorld.RunUntil(() => GameWorld.Top.type == PsUiScreen.Type.BuyConfirm);
@@ -93,7 +89,7 @@ namespace Game.Tests
         [Fact]
         public void RealMoneyWithTheUnpaidStoreFailsAndChangesNothing()
         {
-            NewPlayer(_servers);
+            GameWorld.LogInNew();
             GameWorld.RunUntil(() => Belvatix.Platform.SpPlatformManager.sharedInstance.currPurchaseManager.isPurchasesAvailable);
             int failures = 0;
             SpEventDispatcher.sharedInstance.Subscribe("on_real_money_purchase_fail", p => failures++);
@@ -116,7 +112,7 @@ namespace Game.Tests
         [Fact]
         public void PaidStoreReceiptIsRefusedByTheServersValidation()
         {
-            NewPlayer(_servers);
+            GameWorld.LogInNew();
             GameWorld.RunUntil(() => Belvatix.Platform.SpPlatformManager.sharedInstance.currPurchaseManager.isPurchasesAvailable);
             SpAction validation = null;
             SpEventDispatcher.sharedInstance.Subscribe("on_got_fe_buy_premium_shop_item", p => validation = p.GetValue<SpAction>("reply"));
