@@ -43,15 +43,15 @@ namespace GameServer
 
         public static readonly Slot[] Slots =
         {
-            new Slot { Id = 101, ShopType = Res.Ship, PriceType = Res.Coins, Price = 0, ItemType = Res.Ship, Quantity = 1, ItemId = 1 },
-            new Slot { Id = 102, ShopType = Res.Ship, PriceType = Res.Coins, Price = 300, ItemType = Res.Ship, Quantity = 1, ItemId = 2 },
-            new Slot { Id = 103, ShopType = Res.Ship, PriceType = Res.RealMoney, Price = 199, ItemType = Res.Ship, Quantity = 1, ItemId = 3, ProductKey = "com.example.game.fish3" },
-            new Slot { Id = 201, ShopType = Res.Vip, PriceType = Res.Coins, Price = 100, ItemType = Res.Vip, Quantity = 86400, ItemId = 1 },
-            new Slot { Id = 202, ShopType = Res.Vip, PriceType = Res.Coins, Price = 500, ItemType = Res.Vip, Quantity = 7 * 86400, ItemId = 2 },
-            new Slot { Id = 203, ShopType = Res.Vip, PriceType = Res.Coins, Price = 1500, ItemType = Res.Vip, Quantity = 30 * 86400, ItemId = 3 },
-            new Slot { Id = 301, ShopType = Res.Coins, PriceType = Res.RealMoney, Price = 99, ItemType = Res.Coins, Quantity = 500, ItemId = 1, ProductKey = "com.example.game.coins500" },
-            new Slot { Id = 302, ShopType = Res.Coins, PriceType = Res.RealMoney, Price = 499, ItemType = Res.Coins, Quantity = 3000, ItemId = 2, ProductKey = "com.example.game.coins3000" },
-            new Slot { Id = 303, ShopType = Res.Coins, PriceType = Res.RealMoney, Price = 999, ItemType = Res.Coins, Quantity = 10000, ItemId = 3, ProductKey = "com.example.game.coins10000" },
+            new Slot { Id = 1, ShopType = Res.Ship, PriceType = Res.Coins, Price = 0, ItemType = Res.Ship, Quantity = 1, ItemId = 1 },
+            new Slot { Id = 2, ShopType = Res.Ship, PriceType = Res.Coins, Price = 300, ItemType = Res.Ship, Quantity = 1, ItemId = 2 },
+            new Slot { Id = 3, ShopType = Res.Ship, PriceType = Res.RealMoney, Price = 199, ItemType = Res.Ship, Quantity = 1, ItemId = 3, ProductKey = "com.example.game.fish3" },
+            new Slot { Id = 1, ShopType = Res.Vip, PriceType = Res.Coins, Price = 100, ItemType = Res.Vip, Quantity = 86400, ItemId = 1 },
+            new Slot { Id = 2, ShopType = Res.Vip, PriceType = Res.Coins, Price = 500, ItemType = Res.Vip, Quantity = 7 * 86400, ItemId = 2 },
+            new Slot { Id = 3, ShopType = Res.Vip, PriceType = Res.Coins, Price = 1500, ItemType = Res.Vip, Quantity = 30 * 86400, ItemId = 3 },
+            new Slot { Id = 1, ShopType = Res.Coins, PriceType = Res.RealMoney, Price = 99, ItemType = Res.Coins, Quantity = 500, ItemId = 1, ProductKey = "com.example.game.coins500" },
+            new Slot { Id = 2, ShopType = Res.Coins, PriceType = Res.RealMoney, Price = 499, ItemType = Res.Coins, Quantity = 3000, ItemId = 2, ProductKey = "com.example.game.coins3000" },
+            new Slot { Id = 3, ShopType = Res.Coins, PriceType = Res.RealMoney, Price = 999, ItemType = Res.Coins, Quantity = 10000, ItemId = 3, ProductKey = "com.example.game.coins10000" },
         };
 
         public static FishDef FishById(int id)
@@ -59,9 +59,10 @@ namespace GameServer
             return Array.Find(Fish, f => f.Id == id);
         }
 
-        public static Slot SlotById(int id)
+        /// <summary>A slot by the type of what it gives and its id (ids count from 1 in each shop, as the client's icons do).</summary>
+        public static Slot SlotById(int shopType, int id)
         {
-            return Array.Find(Slots, s => s.Id == id);
+            return Array.Find(Slots, s => s.ItemType == shopType && s.Id == id);
         }
 
         /// <summary>The ints of a "0;1;2;" list, in its order.</summary>

@@ -371,8 +371,8 @@ namespace GameServer
         private static Msg BuyShopItem(Profile profile, SpDataModel d)
         {
             const string action = "CClientActionBuyShopItem";
-            Slot slot = Catalog.SlotById(Wire.Int(d, "iSlotId"));
-            if (slot == null || slot.ItemType != Wire.Int(d, "iShopType", slot.ItemType))
+            Slot slot = Catalog.SlotById(Wire.Int(d, "iShopType"), Wire.Int(d, "iSlotId"));
+            if (slot == null)
             {
                 return Error(action, "no such shop slot");
             }
