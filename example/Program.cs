@@ -91,7 +91,13 @@ static class Program
             {
                 case "screen": PrintScreen(); break;
                 case "field": PrintField(); break;
-                case "click": Click(w[1]); break;
+                case "click":
+                    {
+                        int nth = 0;
+                        bool hasNth = w.Length > 2 && int.TryParse(w[w.Length - 1], out nth);
+                        Click(string.Join(" ", w.Skip(1).Take(w.Length - (hasNth ? 2 : 1))), nth);
+                        break;
+                    }
                 case "type": TypeText(w[1], string.Join(" ", w.Skip(2))); break;
                 case "key": PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); break;
                 case "drag": Drag(w[1], Num(w[2]), Num(w[3]), w.Length > 4 ? Num(w[4]) : 1f); break;
@@ -101,7 +107,7 @@ static class Program
                 case "resume": _paused = false; PlayerLoop.SendApplicationPause(false); break;
                 case "page": PageMessage(w[1], w[2], string.Join(" ", w.Skip(3))); break;
                 case "quit": return false;
-                default: Console.WriteLine("commands: screen, field, click NAME, type NAME TEXT, key KEYCODE, drag NAME DX DY [SECONDS], hold NAME SECONDS, wait SECONDS, pause, resume, page OBJECT METHOD [TEXT], quit"); break;
+                default: Console.WriteLine("commands: screen, field, click NAME [N], type NAME TEXT, key KEYCODE, drag NAME DX DY [SECONDS], hold NAME SECONDS, wait SECONDS, pause, resume, page OBJECT METHOD [TEXT], quit"); break;
             }
         }
         catch (Exception ex) when (ex is IndexOutOfRangeException || ex is FormatException || ex is ArgumentException)
@@ -183,13 +189,14 @@ static class Program
 
     /// <summary>
     /// The active object of that name, on the shown screens first (top first), then anywhere; of several, the
-    /// one drawn last (on top), as a finger would hit it.
+    /// one drawn last (on top), as a finger would hit it, or the nth one as the screen lists them.
     /// </summary>
-    static GameObject Find(string name)
+    static GameObject Find(string name, int nth = 0)
     {
         foreach (PsUiScreen s in Screens().Where(s => s != null && s.gameObject.activeInHierarchy))
         {
-            Transform found = s.GetComponentsInChildren<Transform>().LastOrDefault(t => t.name == name);
+            Transform[] named = s.GetComponentsInChildren<Transform>().Where(t => t.name == name).ToArray();
+            Transform found = nth > 0 ? named.Skip(nth - 1).FirstOrDefault() : named.LastOrDefault();
             if (found != null) return found.gameObject;
         }
         GameObject go = PlayerLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
@@ -206,9 +213,9 @@ static class Program
         Input.FeedKeyUp(KeyCode.Mouse0);
     }
 
-    static void Click(string name)
+    static void Click(string name, int nth)
     {
-        GameObject go = Find(name);
+        GameObject go = Find(name, nth);
         Touch(go);
         Button b = go.GetComponent<Button>();
         Toggle t = go.GetComponent<Toggle>();
