@@ -163,6 +163,8 @@ static class Program
         if (tg != null) return "toggle " + go.name + " [" + (tg.isOn ? "x" : " ") + "]" + (label.Length > 0 ? " " + label : "");
         InputField input = go.GetComponent<InputField>();
         if (input != null) return "input " + go.name + ": \"" + input.text + "\"";
+        if (go.GetComponent<ButtonWithCooldown>() != null) return "button " + go.transform.parent.name + "/" + go.name + (label.Length > 0 ? " " + label : "");
+        if (go.GetComponent<Joystick>() != null) return "joystick " + go.name;
         Slider slider = go.GetComponent<Slider>();
         if (slider != null) return "slider " + go.name + ": " + slider.value.ToString(CultureInfo.InvariantCulture);
         Text text = go.GetComponent<Text>();
@@ -176,17 +178,24 @@ static class Program
 
     #region input
 
-    /// <summary>The active object of that name, on the shown screens first (top first), then anywhere.</summary>
+    /// <summary>The active object of that name ("Parent/Name" for one under that parent), on the shown screens first (top first), then anywhere.</summary>
     static GameObject Find(string name)
     {
         foreach (PsUiScreen s in Screens().Where(s => s.gameObject.activeInHierarchy))
         {
-            Transform found = s.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == name);
+            Transform found = s.GetComponentsInChildren<Transform>().FirstOrDefault(t => Named(t, name));
             if (found != null) return found.gameObject;
         }
-        GameObject go = PlayerLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        GameObject go = PlayerLoop.AllObjects().FirstOrDefault(g => Named(g.transform, name) && g.activeInHierarchy);
         if (go == null) throw new ArgumentException("no object " + name + " is shown");
         return go;
+    }
+
+    static bool Named(Transform t, string name)
+    {
+        int slash = name.LastIndexOf('/');
+        if (slash < 0) return t.name == name;
+        return t.name == name.Substring(slash + 1) && t.parent != null && Named(t.parent, name.Substring(0, slash));
     }
 
     static void Click(string name)
@@ -291,11 +300,14 @@ static class Program
         StringBuilder sb = new StringBuilder();
         sb.AppendLine("field: player id " + field.clientId + ", mass " + field.playerBlobsMass.ToString("0.#", CultureInfo.InvariantCulture));
         FieldInfo blobs = typeof(StarCrushGameFieldManager).GetField("_sceneBlobs", BindingFlags.Instance | BindingFlags.NonPublic);
+        var mine = (List<int>)typeof(StarCrushGameFieldManager).GetField("_clientBlobIds", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(field);
+        FieldInfo name = typeof(PsPlayer).GetField("_text", BindingFlags.Instance | BindingFlags.NonPublic);
         foreach (var kv in (Dictionary<int, PsGameFieldObjectBase>)blobs.GetValue(field))
         {
             PsGameFieldObjectBase o = kv.Value;
             Vector3 p = o.transform.position * 100f;
-            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} at ({2:0}, {3:0}) mass {4}", o.GetType().Name, kv.Key, p.x, p.y, MassOf(o)));
+            string who = mine.Contains(kv.Key) ? " (you)" : o is PsPlayer ? " \"" + ((TextMesh)name.GetValue(o)).text + "\"" : "";
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} {1}{2} at ({3:0}, {4:0}) radius {5:0.#}", o.GetType().Name, kv.Key, who, p.x, p.y, o.physicsRadius));
         }
         FieldInfo plankton = typeof(StarCrushGameFieldManager).GetField("_scenePlankton", BindingFlags.Instance | BindingFlags.NonPublic);
         foreach (var kv in (Dictionary<int, PsPlankton>)plankton.GetValue(field))
@@ -304,12 +316,6 @@ static class Program
             sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "PsPlankton {0} at ({1:0}, {2:0})", kv.Key, p.x, p.y));
         }
         Console.Write(sb);
-    }
-
-    static string MassOf(PsGameFieldObjectBase o)
-    {
-        PropertyInfo mass = o.GetType().GetProperty("mass", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        return mass == null ? "?" : Convert.ToString(mass.GetValue(o), CultureInfo.InvariantCulture);
     }
 
     #endregion

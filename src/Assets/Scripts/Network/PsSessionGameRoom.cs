@@ -25,6 +25,7 @@ namespace ValbeZo
             SpEventDispatcher.sharedInstance.Subscribe("on_got_gs_pong", OnGotGsPong);
             SpEventDispatcher.sharedInstance.Subscribe("on_gs_reconnect", OnGsReconnect);
             SpEventDispatcher.sharedInstance.Subscribe("on_got_gs_will_close_session", OnGotGsWillCloseSession);
+            SpEventDispatcher.sharedInstance.Subscribe("on_got_gs_ship_happens", OnGotGsShitHappens);
         }
 
         protected override void UnsubscribeServerEvents()
@@ -33,6 +34,7 @@ namespace ValbeZo
             SpEventDispatcher.sharedInstance.Unsubscribe("on_got_gs_pong", OnGotGsPong);
             SpEventDispatcher.sharedInstance.Unsubscribe("on_gs_reconnect", OnGsReconnect);
             SpEventDispatcher.sharedInstance.Unsubscribe("on_got_gs_will_close_session", OnGotGsWillCloseSession);
+            SpEventDispatcher.sharedInstance.Unsubscribe("on_got_gs_ship_happens", OnGotGsShitHappens);
         }
 
         protected override void DoUpdate()
@@ -69,6 +71,12 @@ namespace ValbeZo
             _lastPingTime = Time.realtimeSinceStartup;
             _pingSentTime = _lastPingTime;
             _communicator.SendPing(_lastPingTime);
+        }
+
+        private void OnGotGsShitHappens(SpEventParam param)
+        {
+            SpDataModel data = param.GetValue<SpAction>("reply").data;
+            Object.FindObjectOfType<PsScreenStarCrushGameBoard>().ProcessShitHappens(data);
         }
 
         private void OnGotGsPong(SpEventParam param)

@@ -815,7 +815,7 @@ namespace ValbeZo
             {
                 if (_sceneBlobs.ContainsKey(curId))
                 {
-                    ((PsBlob)_sceneBlobs[curId]).TryPlayEmotion(curEmotions[curId]);
+                    _sceneBlobs[curId].TryPlayEmotion(curEmotions[curId]);
                 }
             }
             _parserUpdateGameZoneMod.ResetEmotions();
