@@ -714,7 +714,7 @@ namespace ValbeZo
                 hasFriend = false;
             }
 
-            hasLeader = _curTopPlayerId != -1 && !_leaderboard[0].isI;
+            hasLeader = _curTopPlayerId != -1 && _leaderboard.Count > 0 && !_leaderboard[0].isI;
             if (hasLeader)
             {
                 Vector2 screenVect = _cameraInterpolation.battleCamera.WorldToViewportPoint(_curTopPlayerCenterPos / 100f);
