@@ -226,7 +226,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BoostButtonSendsTheBoostAndShowsItsCooldown()
+        public void BoostButtonSendsTheBoostAndShowsItsCooldownAndTheFragsCounterShows()
         {
             ToBattle(out Seat seat);
             SpDataModel boost = new SpDataModel("Boost");
@@ -235,8 +235,11 @@ namespace Game.Tests
             boost.Add("bBoostActive", false);
             boost.Add("bCooldownActive", false);
             boost.Add("fTimeTotal", 0);
-            lock (Servers.world.Gate) seat.Push(new Msg("CGSServerActionShitHappens").With("BoostSet", new List<SpDataModel> { boost }));
+            SpDataModel quest = new SpDataModel("LeaderQuestData");
+            quest.Add("iFrag", 2);
+            lock (Servers.world.Gate) seat.Push(new Msg("CGSServerActionShitHappens").With("BoostSet", new List<SpDataModel> { boost }).With("LeaderQuestData", quest));
             Until(() => GameWorld.Find("Slot3").transform.childCount == 1);
+            Assert.Equal("2/3", OnTop<Text>("FragsCounter/Frags/Count").text);
 
             ButtonWithCooldown button = GameWorld.Find("Slot3").GetComponentInChildren<ButtonWithCooldown>();
             button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
