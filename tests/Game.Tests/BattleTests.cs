@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Belvatix;
 using Belvatix.Global;
@@ -20,44 +18,20 @@ namespace Game.Tests
     /// <summary>Jobs 15-21: a battle from the main menu, against the servers' stand-in run in this process.</summary>
     public class BattleTests
     {
-        /// <summary>The servers' stand-in (entry point, front-end, game server) on free ports, once for all the tests.</summary>
-        static class Servers
+        static string _withoutGameServer;
+
+        /// <summary>The entry point and the front-end of another servers' stand-in, whose game server is down.</summary>
+        static string WithoutGameServer()
         {
-            static World _world, _withoutGameServer;
-
-            public static World world
+            if (_withoutGameServer == null)
             {
-                get { return _world ?? (_world = Run(true)); }
-            }
-
-            /// <summary>The entry point and the front-end, whose battles go to a game server that is down.</summary>
-            public static World withoutGameServer
-            {
-                get { return _withoutGameServer ?? (_withoutGameServer = Run(false)); }
-            }
-
-            static World Run(bool isGameServerUp)
-            {
-                Options options = new Options { Http = FreePort(), Fe = FreePort(), Gs = FreePort() };
+                Options options = new Options { Http = GameWorld.FreePort(), Fe = GameWorld.FreePort(), Gs = GameWorld.FreePort() };
                 World world = new World(options);
-                Net.ListenTcp(options.Http, "entry point", new EntryPoint(options).Serve);
+                Net.ListenTcp(options.Http, "entry point", new GameServer.EntryPoint(options).Serve);
                 Net.ListenTcp(options.Fe, "front-end", new Frontend(world).Serve);
-                if (isGameServerUp)
-                {
-                    new GameHost(world).Start(options.Gs);
-                    new Thread(world.RunRooms) { IsBackground = true }.Start();
-                }
-                return world;
+                _withoutGameServer = "127.0.0.1:" + options.Http + "/PS_EntryPoint.xml";
             }
-
-            static int FreePort()
-            {
-                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                return port;
-            }
+            return _withoutGameServer;
         }
 
         /// <summary>Frames at the pace of the clock (the game server's rooms run on it) until the condition holds.</summary>
@@ -81,30 +55,11 @@ namespace Game.Tests
             Until(() => clock.Elapsed.TotalSeconds >= seconds, seconds + 5f);
         }
 
-        /// <summary>A new device whose profile exists, started and taken to the main menu.</summary>
-        static Profile ToMainMenu(World world = null)
+        /// <summary>A new player on the main menu.</summary>
+        static Profile ToMainMenu()
         {
-            world = world ?? Servers.world;
-            GameWorld.NewDevice();
-            Profile profile;
-            lock (world.Gate) profile = world.CreateProfile(SystemInfo.deviceUniqueIdentifier, "Tester", "en");
-            GameWorld.SetField(Resources.Load<GameObject>("prefabs/screens/Login").GetComponent<PsScreenStarCrushLogin>(), "_remoteHostEntryPoint",
-                "127.0.0.1:" + world.Options.Http + "/PS_EntryPoint.xml");
-            Object.Instantiate(Resources.Load<GameObject>("prefabs/scene/SetupScreenPlaces"));
-            Until(() =>
-            {
-                GameObject next = Shown("BtnNext");
-                if (next != null) next.GetComponent<Button>().Press();
-                return GameWorld.Top != null && GameWorld.Top.type == PsUiScreen.Type.MainMenu;
-            });
-            Wait(0.5f);
-            return profile;
-        }
-
-        /// <summary>The active object of that name, or null.</summary>
-        static GameObject Shown(string name)
-        {
-            return PlayerLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            GameWorld.LogInNew("Tester");
+            lock (TestServer.world.Gate) return TestServer.world.ProfileOf(SystemInfo.deviceUniqueIdentifier);
         }
 
         static T OnTop<T>(string path)
@@ -121,7 +76,7 @@ namespace Game.Tests
 
         static Seat SeatOf(Profile profile)
         {
-            lock (Servers.world.Gate) return Servers.world.Rooms.SelectMany(r => r.Seats).LastOrDefault(s => s.Session.Profile == profile);
+            lock (TestServer.world.Gate) return TestServer.world.Rooms.SelectMany(r => r.Seats).LastOrDefault(s => s.Session.Profile == profile);
         }
 
         /// <summary>From a new device's main menu to a battle whose countdown is over.</summary>
@@ -129,7 +84,7 @@ namespace Game.Tests
         {
             Profile profile = ToMainMenu();
             GameWorld.Find<Button>("BtnPlay").Press();
-            Until(() => Shown("MobileInput") != null);
+            Until(() => GameWorld.Shown("MobileInput"));
             seat = SeatOf(profile);
             return Object.FindObjectOfType<PsScreenStarCrushGameBoard>();
         }
@@ -147,9 +102,9 @@ namespace Game.Tests
             Profile profile = ToMainMenu();
             GameWorld.Find<Button>("BtnPlay").Press();
             Until(() => GameWorld.Top.type == PsUiScreen.Type.GameRoom && OnTop<Text>("StartBattleDelay/Countdown").text == "3");
-            Assert.Null(Shown("Joystick"));
+            Assert.False(GameWorld.Shown("Joystick"));
 
-            Until(() => Shown("MobileInput") != null);
+            Until(() => GameWorld.Shown("MobileInput"));
             Seat seat = SeatOf(profile);
             Assert.Equal(seat.Fish.Id, Object.FindObjectOfType<PsScreenStarCrushGameBoard>().gameField.clientId);
             Assert.True(PsSessionController.sharedInstance.gameRoom.isConnected);
@@ -160,7 +115,11 @@ namespace Game.Tests
         [Fact]
         public void GameServerDownShowsTheConnectionFailureAndGoesBackToLogin()
         {
-            ToMainMenu(Servers.withoutGameServer);
+            GameWorld.Start(WithoutGameServer());
+            GameWorld.RunUntil(() => GameWorld.Top.type == PsUiScreen.Type.EnterName);
+            GameWorld.Find<InputField>("Name").Type("Tester");
+            GameWorld.Find<Button>("BtnOk").Press();
+            GameWorld.ToMainMenu();
             GameWorld.Find<Button>("BtnPlay").Press();
             Until(() => GameWorld.Top.type == PsUiScreen.Type.Messagebox, 20f);
             Assert.Equal(PsLocalization.sharedInstance["no_internet_connection_title"], OnTop<Text>("Title").text);
@@ -220,7 +179,7 @@ namespace Game.Tests
             Assert.True(seat.Fish.InX > 200);
 
             float mass = board.gameField.playerBlobsMass;
-            lock (Servers.world.Gate) seat.Fish.Mass += 50;
+            lock (TestServer.world.Gate) seat.Fish.Mass += 50;
             Until(() => OnTop<Text>("Header/Score").text == ((int)seat.Fish.MaxMass).ToString() && board.gameField.playerBlobsMass > mass + 10f);
             Assert.Equal(((int)seat.Fish.Mass).ToString(), OnTop<Text>("HighScores/Score" + (seat.Room.Bot.Mass > seat.Fish.Mass ? 2 : 1)).text);
         }
@@ -237,18 +196,18 @@ namespace Game.Tests
             boost.Add("fTimeTotal", 0);
             SpDataModel quest = new SpDataModel("LeaderQuestData");
             quest.Add("iFrag", 2);
-            lock (Servers.world.Gate) seat.Push(new Msg("CGSServerActionShitHappens").With("BoostSet", new List<SpDataModel> { boost }).With("LeaderQuestData", quest));
-            Until(() => GameWorld.Find("Slot3").transform.childCount == 1);
+            lock (TestServer.world.Gate) seat.Push(new Msg("CGSServerActionShitHappens").With("BoostSet", new List<SpDataModel> { boost }).With("LeaderQuestData", quest));
+            Until(() => GameWorld.Find("Input/Buttons/Slot3").transform.childCount == 1);
             Assert.Equal("2/3", OnTop<Text>("FragsCounter/Frags/Count").text);
 
-            ButtonWithCooldown button = GameWorld.Find("Slot3").GetComponentInChildren<ButtonWithCooldown>();
+            ButtonWithCooldown button = GameWorld.Find("Input/Buttons/Slot3").GetComponentInChildren<ButtonWithCooldown>();
             button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
             Until(() => seat.Fish.BoostUntil > 0);
 
             boost.Add("bBoostActive", true);
             boost.Add("fTimeTotal", 2);
-            lock (Servers.world.Gate) seat.Push(new Msg("CGSServerActionShitHappens").With("BoostSet", new List<SpDataModel> { boost }));
-            Until(() => Shown("Timeout") != null);
+            lock (TestServer.world.Gate) seat.Push(new Msg("CGSServerActionShitHappens").With("BoostSet", new List<SpDataModel> { boost }));
+            Until(() => GameWorld.Shown("Timeout"));
             Assert.False((bool)GameWorld.GetField(button, "_interactable"));
         }
 
@@ -258,9 +217,9 @@ namespace Game.Tests
             PsScreenStarCrushGameBoard board = ToBattle(out Seat seat);
             Assert.Equal(2, GameWorld.GetField(board.gameField, "_applyTickNumberInc"));
 
-            lock (Servers.world.Gate) seat.Fish.Mass = 500;
+            lock (TestServer.world.Gate) seat.Fish.Mass = 500;
             Until(() => board.gameField.playerBlobsMass > 150f);
-            lock (Servers.world.Gate) seat.Fish.Mass = 3000;
+            lock (TestServer.world.Gate) seat.Fish.Mass = 3000;
             Until(() => (int)GameWorld.GetField(board.gameField, "_curTickRate") == 10);
             Assert.Equal(10, seat.Rate);
             Assert.Equal(3, GameWorld.GetField(board.gameField, "_applyTickNumberInc"));
@@ -305,12 +264,12 @@ namespace Game.Tests
             ToBattle(out Seat seat);
             Profile profile = seat.Session.Profile;
             BattleResult result;
-            lock (Servers.world.Gate)
+            lock (TestServer.world.Gate)
             {
                 seat.Room.Finish(seat, "finished: the round is over");
                 result = profile.LastResult;
             }
-            Until(() => GameWorld.Top.type == PsUiScreen.Type.GameEnd && Shown("Result") != null);
+            Until(() => GameWorld.Top.type == PsUiScreen.Type.GameEnd && GameWorld.Shown("Result"));
 
             Assert.Equal(result.Score.ToString(), OnTop<Text>("Result/Score").text);
             Assert.Equal(string.Format("{0}:{1:D2}", result.Time / 60, result.Time % 60), OnTop<Text>("Result/Time").text);

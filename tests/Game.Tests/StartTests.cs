@@ -16,43 +16,6 @@ namespace Game.Tests
     /// <summary>Jobs 1, 2, 24, 25, 30: the start, the entry point, sound, localization, the platform.</summary>
     public class StartTests
     {
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        /// <summary>Serves one entry point document until disposed.</summary>
-        sealed class EntryPoint : IDisposable
-        {
-            readonly HttpListener _listener = new HttpListener();
-            public readonly int port = FreePort();
-
-            public EntryPoint(string xml)
-            {
-                _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                _listener.Start();
-                Task.Run(async () =>
-                {
-                    while (_listener.IsListening)
-                    {
-                        HttpListenerContext c;
-                        try { c = await _listener.GetContextAsync(); } catch (Exception) { return; }
-                        byte[] body = Encoding.UTF8.GetBytes(xml);
-                        c.Response.OutputStream.Write(body, 0, body.Length);
-                        c.Response.Close();
-                    }
-                });
-            }
-
-            public string address { get { return "127.0.0.1:" + port + "/PS_EntryPoint.xml"; } }
-
-            public void Dispose() { _listener.Stop(); }
-        }
-
         static string Server(string version, int port, int weight)
         {
             return "<Server><sProtocolVersion Value=\"" + version + "\"/><sIp Value=\"127.0.0.1\"/><sHostname Value=\"localhost\"/><iPort Value=\"" + port
@@ -98,7 +61,7 @@ namespace Game.Tests
         [Fact]
         public void NoEntryPointShowsTheRetryTextThenTheNoInternetMessage()
         {
-            GameWorld.Start("127.0.0.1:" + FreePort() + "/PS_EntryPoint.xml");
+            GameWorld.Start();
             GameWorld.RunUntil(() => GameObject.Find("Message(Clone)") != null, 10f, 0.25f);
             Assert.StartsWith(PsLocalization.sharedInstance["connection_attempt"], GameObject.Find("Message(Clone)").GetComponent<TextMesh>().text);
 
