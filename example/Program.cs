@@ -174,6 +174,8 @@ static class Program
         if (tg != null) return "toggle " + go.name + " [" + (tg.isOn ? "x" : " ") + "]" + (label.Length > 0 ? " " + label : "");
         InputField input = go.GetComponent<InputField>();
         if (input != null) return "input " + go.name + ": \"" + input.text + "\"";
+        if (go.GetComponent<ButtonWithCooldown>() != null) return "button " + go.transform.parent.name + "/" + go.name + (label.Length > 0 ? " " + label : "");
+        if (go.GetComponent<Joystick>() != null) return "joystick " + go.name;
         Slider slider = go.GetComponent<Slider>();
         if (slider != null) return "slider " + go.name + ": " + slider.value.ToString(CultureInfo.InvariantCulture);
         Text text = go.GetComponent<Text>();
@@ -188,20 +190,28 @@ static class Program
     #region input
 
     /// <summary>
-    /// The active object of that name, on the shown screens first (top first), then anywhere; of several, the
-    /// one drawn last (on top), as a finger would hit it, or the nth one as the screen lists them.
+    /// The active object of that name ("Parent/Name" for one under that parent), on the shown screens first (top
+    /// first), then anywhere; of several, the one drawn last (on top), as a finger would hit it, or the nth one as
+    /// the screen lists them.
     /// </summary>
     static GameObject Find(string name, int nth = 0)
     {
         foreach (PsUiScreen s in Screens().Where(s => s != null && s.gameObject.activeInHierarchy))
         {
-            Transform[] named = s.GetComponentsInChildren<Transform>().Where(t => t.name == name).ToArray();
+            Transform[] named = s.GetComponentsInChildren<Transform>().Where(t => Named(t, name)).ToArray();
             Transform found = nth > 0 ? named.Skip(nth - 1).FirstOrDefault() : named.LastOrDefault();
             if (found != null) return found.gameObject;
         }
-        GameObject go = PlayerLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        GameObject go = PlayerLoop.AllObjects().FirstOrDefault(g => Named(g.transform, name) && g.activeInHierarchy);
         if (go == null) throw new ArgumentException("no object " + name + " is shown");
         return go;
+    }
+
+    static bool Named(Transform t, string name)
+    {
+        int slash = name.LastIndexOf('/');
+        if (slash < 0) return t.name == name;
+        return t.name == name.Substring(slash + 1) && t.parent != null && Named(t.parent, name.Substring(0, slash));
     }
 
     /// <summary>A finger touches the object for a frame: the device sees input, the handlers are called after.</summary>
@@ -327,11 +337,14 @@ static class Program
         StringBuilder sb = new StringBuilder();
         sb.AppendLine("field: player id " + field.clientId + ", mass " + field.playerBlobsMass.ToString("0.#", CultureInfo.InvariantCulture));
         FieldInfo blobs = typeof(StarCrushGameFieldManager).GetField("_sceneBlobs", BindingFlags.Instance | BindingFlags.NonPublic);
+        var mine = (List<int>)typeof(StarCrushGameFieldManager).GetField("_clientBlobIds", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(field);
+        FieldInfo name = typeof(PsPlayer).GetField("_text", BindingFlags.Instance | BindingFlags.NonPublic);
         foreach (var kv in (Dictionary<int, PsGameFieldObjectBase>)blobs.GetValue(field))
         {
             PsGameFieldObjectBase o = kv.Value;
             Vector3 p = o.transform.position * 100f;
-            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} at ({2:0}, {3:0}) mass {4}", o.GetType().Name, kv.Key, p.x, p.y, MassOf(o)));
+            string who = mine.Contains(kv.Key) ? " (you)" : o is PsPlayer ? " \"" + ((TextMesh)name.GetValue(o)).text + "\"" : "";
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} {1}{2} at ({3:0}, {4:0}) radius {5:0.#}", o.GetType().Name, kv.Key, who, p.x, p.y, o.physicsRadius));
         }
         FieldInfo plankton = typeof(StarCrushGameFieldManager).GetField("_scenePlankton", BindingFlags.Instance | BindingFlags.NonPublic);
         foreach (var kv in (Dictionary<int, PsPlankton>)plankton.GetValue(field))
@@ -340,12 +353,6 @@ static class Program
             sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "PsPlankton {0} at ({1:0}, {2:0})", kv.Key, p.x, p.y));
         }
         Console.Write(sb);
-    }
-
-    static string MassOf(PsGameFieldObjectBase o)
-    {
-        PropertyInfo mass = o.GetType().GetProperty("mass", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        return mass == null ? "?" : Convert.ToString(mass.GetValue(o), CultureInfo.InvariantCulture);
     }
 
     #endregion
