@@ -97,6 +97,71 @@ namespace Game.Tests
             Assert.Contains(Calls(), c => c.StartsWith("ga event Shop/Start/com.example.game.fish3/"));
         }
 
+        /// <summary>Frames at the pace of the clock (the game server's rooms run on it) until the condition holds.</summary>
+        static void Until(Func<bool> condition)
+        {
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            double last = 0;
+            while (!condition())
+            {
+                Assert.True(clock.Elapsed.TotalSeconds < 15, "timed out");
+                System.Threading.Thread.Sleep(15);
+                PlayerLoop.RunFrame((float)Math.Min(clock.Elapsed.TotalSeconds - last, 0.1));
+                last = clock.Elapsed.TotalSeconds;
+            }
+        }
+
+        static void Key(KeyCode key)
+        {
+            Input.FeedKeyDown(key);
+            PlayerLoop.RunFrame(0.03f);
+            Input.FeedKeyUp(key);
+        }
+
+        /// <summary>From the main menu: Play, leave the battle, the results, back on the main menu.</summary>
+        static void PlayAndLeaveABattle()
+        {
+            GameWorld.Find<Button>("BtnPlay").Press();
+            Until(() => GameWorld.Shown("MobileInput"));
+            Key(KeyCode.Escape);
+            GameWorld.Find<Button>("BtnConfirm").Press();
+            Until(() => GameWorld.Top.type == PsUiScreen.Type.GameEnd && PsSessionController.sharedInstance.gameRoom == null);
+            GameWorld.Find<Button>("BtnOk").Press();
+            Assert.Equal(PsUiScreen.Type.MainMenu, GameWorld.Top.type);
+        }
+
+        [Fact]
+        public void BattleSendsItsAnalyticsEventsWithTheFishPlayed()
+        {
+            GameWorld.LogInNew();
+            lock (AnalyticsRecord.calls) AnalyticsRecord.calls.Clear();
+            PlayAndLeaveABattle();
+            foreach (string call in new[] { "ga event StartGame/1/", "ga event EnterGame/1/", "ga event FinishGame/1/", "adjust event ADJUST_EVENT_TOKEN_BATTLES_1" })
+            {
+                Assert.Contains(Calls(), c => c.StartsWith(call));
+            }
+        }
+
+        [Fact]
+        public void PlayerWhoNeverPaidIsShownAnAdOnTheMainMenuAfterTheConfiguredTime()
+        {
+            GameWorld.LogInNew();
+            int shown = UnityEngine.Advertisements.Advertisement.shownCount;
+            PlayAndLeaveABattle();
+            Assert.Equal(shown, UnityEngine.Advertisements.Advertisement.shownCount);
+
+            for (int i = 0; i < 4; i++)
+            {
+                GameWorld.Run(GameServer.Catalog.TimeToShowAds / 4f, 0.5f);
+                Key(KeyCode.Mouse0);
+            }
+            GameWorld.Find<Button>("BtnFriends").Press();
+            GameWorld.Find<Button>("BtnBack").Press();
+            Assert.Equal(PsUiScreen.Type.MainMenu, GameWorld.Top.type);
+            Assert.Equal(shown + 1, UnityEngine.Advertisements.Advertisement.shownCount);
+            Assert.Contains(Calls(), c => c.StartsWith("adjust event ADJUST_EVENT_TOKEN_AD_SHOWN"));
+        }
+
         [Fact]
         public void FriendsListShowsTheFriendsByTheirServerInfoAndInvitesThem()
         {

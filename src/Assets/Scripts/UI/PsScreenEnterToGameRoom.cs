@@ -16,6 +16,7 @@ namespace ValbeZo
 
         public void Enter(int shipId, string friendCode)
         {
+            SpEventDispatcher.sharedInstance.Send("on_click_start_battle", "fish_id", shipId);
             SpEventDispatcher.sharedInstance.Subscribe("on_got_fe_start_game", OnFrontendStartGameReceived);
             SpEventDispatcher.sharedInstance.Send("on_need_fe_try_create_game_type", "fish_id", shipId, "friend_code", friendCode);
         }
