@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 26, 27, 29: analytics, ads, friends and the web page's events, against the servers' stand-in.</summary>
+    /// <summary>Jobs 26, 27, 29, 30: analytics, ads, friends and the web page's events, against the servers' stand-in.</summary>
     public class ExtrasTests
     {
         /// <summary>A friend's device on the front-end: a bare socket that creates its profile and logs in.</summary>
