@@ -249,6 +249,7 @@ namespace GameServer
             Msg reply = new Msg("CGSServerActionStartGame").With("iFrameRate", Room.BaseRate).With("iPlayerId", seat.Fish.Id)
                 .With("iMatchDuration", Room.Duration).With("LeaderQuestData", quest);
             tcp.Send(reply);
+            room.SendBoost(seat.Fish, 0, 0);
             Log.Line(tcp.Name + " -> " + reply.name + " " + Wire.Describe(reply.ToString()) + " (" + seat.Fish.Name + " joins room " + room.No
                 + " with fish " + seat.Fish.Ship + (Wire.Str(d, "sFriendCode").Length > 0 ? ", friend code " + Wire.Str(d, "sFriendCode") : string.Empty) + ")");
             room.SendNames();

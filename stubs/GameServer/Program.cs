@@ -107,7 +107,7 @@ namespace GameServer
                 Console.Error.WriteLine("cannot listen: " + ex.Message);
                 return 1;
             }
-            Log.Line("ready; console commands: shutdown SECONDS | error | invite DEVICEID | status | quit");
+            Log.Line("ready; console commands: shutdown SECONDS | error | invite DEVICEID | tickrate N | status | quit");
 
             string line;
             while ((line = Console.ReadLine()) != null)

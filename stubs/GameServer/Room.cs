@@ -18,6 +18,7 @@ namespace GameServer
         public bool Vip, Alive;
         public double X, Y, Mass, InitialMass, MaxMass, Angle, InX, InY;
         public double RespawnAt, ImmortalUntil, BoostUntil, NextBoost, JoinedAt;
+        public int BoostState;   // what the client was last told of the ability: 0 ready, 1 active, 2 cooling down
         public Seat Seat;
 
         public double Radius
@@ -211,7 +212,25 @@ namespace GameServer
                 fish.BoostUntil = Seconds + 1.5;
                 fish.NextBoost = Seconds + 4;
                 Log.Line("room " + No + ": " + fish.Name + " boosts (double speed for 1.5 s)");
+                SendBoost(fish, 1, 1.5);
             }
+        }
+
+        /// <summary>Tells the player's client of its ability (CGSServerActionShitHappens BoostSet): ready, active or cooling down for seconds.</summary>
+        public void SendBoost(Fish fish, int state, double seconds)
+        {
+            fish.BoostState = state;
+            if (fish.Seat == null)
+            {
+                return;
+            }
+            SpDataModel boost = new SpDataModel("Boost");
+            boost.Add("sClassName", Catalog.FishById(fish.Ship).Boosts[0]);
+            boost.Add("bBoostPermanent", false);
+            boost.Add("bBoostActive", state == 1);
+            boost.Add("bCooldownActive", state == 2);
+            boost.Add("fTimeTotal", (float)seconds);
+            fish.Seat.Push(new Msg("CGSServerActionShitHappens").With("BoostSet", new List<SpDataModel> { boost }));
         }
 
         /// <summary>The player's battle ends: its result goes to the profile, and the client is told.</summary>
@@ -325,6 +344,17 @@ namespace GameServer
                 }
             }
             SteerBot(t);
+            foreach (Fish fish in Fishes.Where(f => f.Seat != null))
+            {
+                if (fish.BoostState == 1 && t >= fish.BoostUntil)
+                {
+                    SendBoost(fish, 2, fish.NextBoost - t);
+                }
+                else if (fish.BoostState == 2 && t >= fish.NextBoost)
+                {
+                    SendBoost(fish, 0, 0);
+                }
+            }
             foreach (Fish fish in Fishes.Where(f => f.Alive))
             {
                 double x = fish.InX / 250, y = fish.InY / 250, length = Math.Sqrt(x * x + y * y);

@@ -267,6 +267,17 @@ namespace GameServer
                             Log.Line("shutdown: no front-end client is connected");
                         }
                         break;
+                    case "tickrate":
+                        int rate = words.Length > 1 && int.TryParse(words[1], out rate) ? Math.Max(1, Math.Min(Room.BaseRate, rate)) : Room.BaseRate;
+                        foreach (Room room in Rooms)
+                        {
+                            foreach (Seat seat in room.Seats.Where(x => !x.Finished))
+                            {
+                                seat.Rate = rate;
+                                seat.Push(new Msg("CGSServerActionTickRateChanged").With("iTickRate", rate));
+                            }
+                        }
+                        break;
                     case "error":
                         ForceError = true;
                         Log.Line("the next front-end request is answered with CServerActionError");
