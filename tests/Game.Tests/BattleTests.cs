@@ -188,27 +188,17 @@ namespace Game.Tests
         public void BoostButtonSendsTheBoostAndShowsItsCooldownAndTheFragsCounterShows()
         {
             ToBattle(out Seat seat);
-            SpDataModel boost = new SpDataModel("Boost");
-            boost.Add("sClassName", "CShipBoostAccelerator");
-            boost.Add("bBoostPermanent", false);
-            boost.Add("bBoostActive", false);
-            boost.Add("bCooldownActive", false);
-            boost.Add("fTimeTotal", 0);
-            SpDataModel quest = new SpDataModel("LeaderQuestData");
-            quest.Add("iFrag", 2);
-            lock (TestServer.world.Gate) seat.Push(new Msg("CGSServerActionShitHappens").With("BoostSet", new List<SpDataModel> { boost }).With("LeaderQuestData", quest));
             Until(() => GameWorld.Find("Input/Buttons/Slot3").transform.childCount == 1);
-            Assert.Equal("2/3", OnTop<Text>("FragsCounter/Frags/Count").text);
-
             ButtonWithCooldown button = GameWorld.Find("Input/Buttons/Slot3").GetComponentInChildren<ButtonWithCooldown>();
             button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-            Until(() => seat.Fish.BoostUntil > 0);
-
-            boost.Add("bBoostActive", true);
-            boost.Add("fTimeTotal", 2);
-            lock (TestServer.world.Gate) seat.Push(new Msg("CGSServerActionShitHappens").With("BoostSet", new List<SpDataModel> { boost }));
             Until(() => GameWorld.Shown("Timeout"));
+            Assert.True(seat.Fish.BoostUntil > 0);
             Assert.False((bool)GameWorld.GetField(button, "_interactable"));
+
+            SpDataModel quest = new SpDataModel("LeaderQuestData");
+            quest.Add("iFrag", 2);
+            lock (TestServer.world.Gate) seat.Push(new Msg("CGSServerActionShitHappens").With("LeaderQuestData", quest));
+            Until(() => OnTop<Text>("FragsCounter/Frags/Count").text == "2/3");
         }
 
         [Fact]
