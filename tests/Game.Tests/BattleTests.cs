@@ -202,6 +202,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PauseAndResumeInABattleReconnectBothSessionsAndPlayGoesOn()
+        {
+            PsScreenStarCrushGameBoard board = ToBattle(out Seat seat);
+            bool continued = false, frontend = false;
+            SpEventDispatcher.sharedInstance.Subscribe("on_gs_reconnect_game_continue", p => continued = true);
+            SpEventDispatcher.sharedInstance.Subscribe("on_got_fe_reconnect_result", p => frontend = p.GetValue<SpAction>("reply").data.Get<bool>("bSuccess"));
+            PlayerLoop.SendApplicationPause(true);
+            Wait(0.5f);
+            Assert.False(PsSessionController.sharedInstance.IsConnectedSession(PsSessionController.SessionType.GameRoom));
+
+            PlayerLoop.SendApplicationPause(false);
+            Until(() => continued && frontend);
+            PsGameFieldUpdateInfoManager updates = (PsGameFieldUpdateInfoManager)GameWorld.GetField(board.gameField, "_updateInfoManager");
+            int tick = updates.lastStoredTickNumber;
+            Until(() => updates.lastStoredTickNumber > tick);
+        }
+
+        [Fact]
         public void GrowingFishAsksForALowerTickRateAndAppliesIt()
         {
             PsScreenStarCrushGameBoard board = ToBattle(out Seat seat);
