@@ -9,8 +9,7 @@ namespace ValbeZo
     /// <summary>The session with the game server of one battle.</summary>
     class PsSessionGameRoom : SpSession
     {
-        private float _pingSentTime = -1f;
-        private float _lastPingTime;
+        private float _pingSentTime = -1f;   // when the last ping went; below 0 while no battle has started
 
         /// <summary>Makes the communicator for the game server the front-end gave.</summary>
         public void Init(string hostIp, string hostDomain, int port, string roomGuid, bool isNeedUdpSupport)
@@ -39,16 +38,17 @@ namespace ValbeZo
 
         protected override void DoUpdate()
         {
-            if (_pingSentTime < 0f || !isConnected)
+            if (_pingSentTime >= 0f && isConnected
+                && Time.realtimeSinceStartup - _pingSentTime >= PsGamePingReporter.sharedInstance.pingInterval)
             {
-                return;
+                SendPing();
             }
-            if (Time.realtimeSinceStartup - _lastPingTime >= PsGamePingReporter.sharedInstance.pingInterval)
-            {
-                _lastPingTime = Time.realtimeSinceStartup;
-                _pingSentTime = _lastPingTime;
-                _communicator.SendPing(_lastPingTime);
-            }
+        }
+
+        private void SendPing()
+        {
+            _pingSentTime = Time.realtimeSinceStartup;
+            _communicator.SendPing(_pingSentTime);
         }
 
         protected override void DoEnd()
@@ -68,9 +68,7 @@ namespace ValbeZo
             board.Init(data["LeaderQuestData"], data.Contains("iMatchDuration") ? data.Get<int>("iMatchDuration") : -1);
 
             PsGamePingReporter.sharedInstance.BeginHandle();
-            _lastPingTime = Time.realtimeSinceStartup;
-            _pingSentTime = _lastPingTime;
-            _communicator.SendPing(_lastPingTime);
+            SendPing();
         }
 
         private void OnGotGsShitHappens(SpEventParam param)
