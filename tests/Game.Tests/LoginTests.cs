@@ -49,6 +49,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AServerWithoutThisDevicesProfileAsksForTheNameAndLogsInOnce()
+        {
+            GameWorld.LogInNew();
+            GameServer.Options second = new GameServer.Options { Http = GameWorld.FreePort(), Fe = GameWorld.FreePort(), Gs = GameWorld.FreePort() };
+            GameServer.Program.Start(second);
+            GameWorld.SetField(Resources.Load<GameObject>("prefabs/screens/Options").GetComponent<PsScreenOptions>(), "_serverList",
+                new TextAsset("{\"strings\": [{\"display_name\": \"First\", \"value\": \"" + TestServer.entryPoint + "\"}, {\"display_name\": \"Second\", \"value\": \"127.0.0.1:" + second.Http + "/PS_EntryPoint.xml\"}]}"));
+            LobbyTests.Press("BtnOptions");
+            GameWorld.Run(0.1f);
+            GameWorld.RunUntil(() => !GameWorld.Top.isLocked);
+            GameWorld.Find<Button>("Second").Press();
+            GameWorld.RunUntil(() => !GameWorld.Top.isLocked);
+            LobbyTests.Press("BtnBack");
+            GameWorld.RunUntil(() => GameWorld.Top.type == PsUiScreen.Type.EnterName);
+
+            int logins = 0;
+            SpEventDispatcher.sharedInstance.Subscribe("on_need_fe_try_login", p => logins++);
+            GameWorld.Find<InputField>("Name").Type("Dory");
+            GameWorld.Find<Button>("BtnOk").Press();
+            GameWorld.RunUntil(() => GameWorld.Top.type == PsUiScreen.Type.MainMenu);
+            GameWorld.Run(0.5f);
+            Assert.Equal(1, logins);
+            Assert.Equal("Dory", LobbyTests.Text("Header/Name"));
+        }
+
+        [Fact]
         public void CustomDataSavedIsReadBackOnTheNextLogin()
         {
             GameWorld.LogInNew();

@@ -25,7 +25,6 @@ namespace ValbeZo
 		protected override void DoAwake()
 		{
 			SpScriptSingleton<SpEventDispatcher>.sharedInstance.Subscribe("on_auth_result", OnAuthorizationResultRecieved);
-			SpScriptSingleton<SpEventDispatcher>.sharedInstance.Subscribe("on_create_profile_result", OnProfileCreateCallback);
 			string userId = SpScriptSingleton<Belvatix.Platform.SpPlatformManager>.sharedInstance.userId;
 			string guidType = ((int)SpScriptSingleton<Belvatix.Platform.SpPlatformManager>.sharedInstance.platformType).ToString();
 
@@ -43,6 +42,7 @@ namespace ValbeZo
 					StartCoroutine(TryToLoginAfterDelayCoroutine(1));
 					break;
 				case AuthResult.CreateProfile:
+					SpScriptSingleton<PsUiController>.sharedInstance.ReplacePeekScreenWithType(Type.EnterName);
 					break;
 				case AuthResult.Success:
 					SpScriptSingleton<PsSessionController>.sharedInstance.frontend.clientSessionGuid = param.GetValue<string>("guid");
