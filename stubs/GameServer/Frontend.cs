@@ -409,7 +409,6 @@ namespace GameServer
         private Msg BuyWebItem(TcpPeer peer, SpDataModel d)
         {
             string order = Guid.NewGuid().ToString();
-            Push(peer, new Msg("CFEServerEventBuyWebItem").With("bSuccess", false).With("sOrderGuid", order));
             return new Msg("CFEServerActionBuyWebItem").With("sOrderGuid", order).With("iSlotId", Wire.Int(d, "iSlotId"));
         }
 
