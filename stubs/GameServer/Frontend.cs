@@ -150,7 +150,7 @@ namespace GameServer
                     return new Msg("CFEServerActionBuyPremiumItem").With("bSuccess", false).With("iSlotId", Wire.Int(d, "iSlotId"))
                         .With("sMessage", "receipt refused: unpaid");
                 case "CClientActionBuyWebItem":
-                    return BuyWebItem(peer, d);
+                    return BuyWebItem(d);
                 case "CClientActionStartGame":
                     return StartGame(session, d);
                 case "CClientActionGameFinished":
@@ -406,7 +406,7 @@ namespace GameServer
                 .With("iCoins", profile.Coins);
         }
 
-        private Msg BuyWebItem(TcpPeer peer, SpDataModel d)
+        private Msg BuyWebItem(SpDataModel d)
         {
             string order = Guid.NewGuid().ToString();
             return new Msg("CFEServerActionBuyWebItem").With("sOrderGuid", order).With("iSlotId", Wire.Int(d, "iSlotId"));

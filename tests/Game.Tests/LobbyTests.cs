@@ -13,11 +13,11 @@ namespace Game.Tests
 
         internal static void Press(string path) { Assert.True(GameWorld.Top.transform.Find(path).GetComponent<Button>().Press(), path); }
 
-        /// <summary>Options, once it has reloaded the entry point (from a server list of the test's stand-in).</summary>
-        static void OpenOptions()
+        /// <summary>Options, once it has reloaded the entry point (from a server list of the test's stand-in, then these).</summary>
+        internal static void OpenOptions(string moreServers = "")
         {
             GameWorld.SetField(Resources.Load<GameObject>("prefabs/screens/Options").GetComponent<PsScreenOptions>(), "_serverList",
-                new TextAsset("{\"strings\": [{\"display_name\": \"Test\", \"value\": \"" + TestServer.entryPoint + "\"}]}"));
+                new TextAsset("{\"strings\": [{\"display_name\": \"Test\", \"value\": \"" + TestServer.entryPoint + "\"}" + moreServers + "]}"));
             Press("BtnOptions");
             GameWorld.Run(0.1f);
             GameWorld.RunUntil(() => !GameWorld.Top.isLocked);

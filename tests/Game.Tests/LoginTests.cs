@@ -54,11 +54,7 @@ namespace Game.Tests
             GameWorld.LogInNew();
             GameServer.Options second = new GameServer.Options { Http = GameWorld.FreePort(), Fe = GameWorld.FreePort(), Gs = GameWorld.FreePort() };
             GameServer.Program.Start(second);
-            GameWorld.SetField(Resources.Load<GameObject>("prefabs/screens/Options").GetComponent<PsScreenOptions>(), "_serverList",
-                new TextAsset("{\"strings\": [{\"display_name\": \"First\", \"value\": \"" + TestServer.entryPoint + "\"}, {\"display_name\": \"Second\", \"value\": \"127.0.0.1:" + second.Http + "/PS_EntryPoint.xml\"}]}"));
-            LobbyTests.Press("BtnOptions");
-            GameWorld.Run(0.1f);
-            GameWorld.RunUntil(() => !GameWorld.Top.isLocked);
+            LobbyTests.OpenOptions(", {\"display_name\": \"Second\", \"value\": \"127.0.0.1:" + second.Http + "/PS_EntryPoint.xml\"}");
             GameWorld.Find<Button>("Second").Press();
             GameWorld.RunUntil(() => !GameWorld.Top.isLocked);
             LobbyTests.Press("BtnBack");
