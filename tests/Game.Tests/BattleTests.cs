@@ -84,8 +84,11 @@ namespace Game.Tests
         {
             Profile profile = ToMainMenu();
             GameWorld.Find<Button>("BtnPlay").Press();
+            Seat joined = null;
+            Until(() => (joined = SeatOf(profile)) != null);
+            lock (TestServer.world.Gate) joined.Fish.ImmortalUntil = double.MaxValue;   // the bot hunts mortal fish and must not eat the tester's mid-test
             Until(() => GameWorld.Shown("MobileInput"));
-            seat = SeatOf(profile);
+            seat = joined;
             return Object.FindObjectOfType<PsScreenStarCrushGameBoard>();
         }
 
@@ -168,20 +171,21 @@ namespace Game.Tests
             PsScreenStarCrushGameBoard board = ToBattle(out Seat seat);
             Until(() => MyFish(board.gameField) != null);
             float x = MyFish(board.gameField).transform.position.x;
+            float side = x > 0 ? -1f : 1f;   // towards the wider part of the field, away from the nearer wall
             Vector2 stick = GameWorld.Find("Joystick").transform.position;
             Input.FeedTouches(new Touch { fingerId = 0, position = stick, phase = TouchPhase.Began });
             PlayerLoop.RunFrame(0.03f);
-            Input.FeedTouches(new Touch { fingerId = 0, position = stick + new Vector2(150f, 0f), phase = TouchPhase.Moved });
+            Input.FeedTouches(new Touch { fingerId = 0, position = stick + new Vector2(side * 150f, 0f), phase = TouchPhase.Moved });
             PlayerLoop.RunFrame(0.03f);
             Input.FeedTouches();
 
-            Until(() => MyFish(board.gameField).transform.position.x > x + 2f);
-            Assert.True(seat.Fish.InX > 200);
+            Until(() => (MyFish(board.gameField).transform.position.x - x) * side > 2f);
+            Assert.True(seat.Fish.InX * side > 200);
 
             float mass = board.gameField.playerBlobsMass;
             lock (TestServer.world.Gate) seat.Fish.Mass += 50;
-            Until(() => OnTop<Text>("Header/Score").text == ((int)seat.Fish.MaxMass).ToString() && board.gameField.playerBlobsMass > mass + 10f);
-            Assert.Equal(((int)seat.Fish.Mass).ToString(), OnTop<Text>("HighScores/Score" + (seat.Room.Bot.Mass > seat.Fish.Mass ? 2 : 1)).text);
+            Until(() => OnTop<Text>("Header/Score").text == ((int)seat.Fish.MaxMass).ToString() && board.gameField.playerBlobsMass > mass + 10f
+                && OnTop<Text>("HighScores/Score" + (seat.Room.Bot.Mass > seat.Fish.Mass ? 2 : 1)).text == ((int)seat.Fish.Mass).ToString());
         }
 
         [Fact]
