@@ -84,11 +84,10 @@ namespace Game.Tests
         {
             Profile profile = ToMainMenu();
             GameWorld.Find<Button>("BtnPlay").Press();
-            Seat joined = null;
-            Until(() => (joined = SeatOf(profile)) != null);
-            lock (TestServer.world.Gate) joined.Fish.ImmortalUntil = double.MaxValue;   // the bot hunts mortal fish and must not eat the tester's mid-test
+            Until(() => SeatOf(profile) != null);
+            seat = SeatOf(profile);
+            lock (TestServer.world.Gate) seat.Fish.ImmortalUntil = double.MaxValue;   // the bot hunts mortal fish and must not eat the tester's mid-test
             Until(() => GameWorld.Shown("MobileInput"));
-            seat = joined;
             return Object.FindObjectOfType<PsScreenStarCrushGameBoard>();
         }
 
