@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Jobs 26, 27, 29, 30: analytics, ads, friends and the web page's events, against the servers' stand-in.</summary>
+    /// <summary>Jobs 26, 27, 29, 30, 31: analytics, ads, friends, the web page's events and the debug tools, against the servers' stand-in.</summary>
     public class ExtrasTests
     {
         /// <summary>A friend's device on the front-end: a bare socket that creates its profile and logs in.</summary>
@@ -293,6 +293,34 @@ namespace Game.Tests
 
             Assert.True(button.GetComponent<Button>().Press());
             Assert.Equal(15, tickRate);
+        }
+
+        static VertexTransformTest Circle(string name, float x, float y)
+        {
+            GameObject circle = new GameObject(name, typeof(CircleCollider2D), typeof(VertexTransformTest));
+            circle.transform.position = new Vector3(x, y, 0f);
+            circle.GetComponent<CircleCollider2D>().radius = 5f;
+            GameWorld.SetField(circle.GetComponent<VertexTransformTest>(), "_circleCollider", circle.GetComponent<CircleCollider2D>());
+            return circle.GetComponent<VertexTransformTest>();
+        }
+
+        [Fact]
+        public void TestCirclesLogTheirIntersectionsInTheirOwnPlaneAndDebugSpheresKeepTheirScale()
+        {
+            GameWorld.NewDevice();
+            VertexTransformTest a = Circle("A", 0f, 0f), b = Circle("B", 3f, 4f);
+            List<string> log = new List<string>();
+            Action<string, string, LogType> onLog = (text, trace, type) => log.Add(text);
+            Debug.logMessageReceived += onLog;
+            try { a.gameObject.SendMessage("OnTriggerEnter2D", b.GetComponent<CircleCollider2D>()); }
+            finally { Debug.logMessageReceived -= onLog; }
+            Assert.Equal("True (5.0, -0.6) (-2.0, 4.6)", log.Last());
+
+            GameWorld.SetField(DebugGameObjectManager.sharedInstance, "_spherePrefab", new GameObject("Sphere"));
+            DebugGameObjectManager.sharedInstance.ShowDebugObjects();
+            DebugGameObjectManager.sharedInstance.UpdateDebugGameObject(1, Vector2.zero, 100f);
+            DebugGameObjectManager.sharedInstance.UpdateDebugGameObject(1, Vector2.one, 150f);
+            Assert.Equal(3f, GameObject.Find("Sphere(Clone)").transform.localScale.x);
         }
     }
 }

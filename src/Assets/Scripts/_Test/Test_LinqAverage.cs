@@ -40,8 +40,8 @@ class TestLinqAverage : SpTestBtnAction
 			
 			Debug.Log(string.Format("time - {0:f6}, heap - {1}, memory - {2}", 
 			                        timeAfter - timeBefore, 
-			                        memoryHeapAfter - memoryHeapBefore, 
-			                        memoryMonoAfter - memoryMonoBefore));
+			                        (long)memoryHeapAfter - memoryHeapBefore, 
+			                        (long)memoryMonoAfter - memoryMonoBefore));
 			
 			
 			Debug.Log("self implementation");
@@ -65,8 +65,8 @@ class TestLinqAverage : SpTestBtnAction
 			
 			Debug.Log(string.Format("time - {0:f6}, heap - {1}, memory - {2}", 
 			                        timeAfter - timeBefore, 
-			                        memoryHeapAfter - memoryHeapBefore, 
-			                        memoryMonoAfter - memoryMonoBefore));
+			                        (long)memoryHeapAfter - memoryHeapBefore, 
+			                        (long)memoryMonoAfter - memoryMonoBefore));
 
 			yield return null;
 		}

@@ -65,7 +65,7 @@ class TestParser : SpTestBtnAction
 			curCharIndex++;
 
 			int digit;
-			int divider	= isNegative ?	-10 : 10;
+			float divider	= isNegative ?	-10 : 10;
 			for(; curCharIndex < str.Length && IsDigit(str[curCharIndex], out digit); curCharIndex++)
 			{
 				result	+= (float)digit / (float)divider;

@@ -30,8 +30,11 @@ class TestParserCharArray : SpTestBtnAction
 		Debug.Log(string.Format("start index - {0}, end index - {1}", infoStartIndex, infoEndIndex));
 
 		int tempInt;
-		ParseInt(ref charArray, infoStartIndex + 1, out tempInt);
-		Debug.Log("tempInt - " + tempInt);
+		if(infoStartIndex >= 0)
+		{
+			ParseInt(ref charArray, infoStartIndex + 1, out tempInt);
+			Debug.Log("tempInt - " + tempInt);
+		}
 	}
 
 	// ====== PROTECTED METHODS
@@ -41,7 +44,7 @@ class TestParserCharArray : SpTestBtnAction
 		infoStartIndex		= -1;
 		infoEndIndex		= -1;
 		
-		for(int i = 0; i < _curDataLength - tagChars.Length; i++)
+		for(int i = 0; i <= _curDataLength - tagChars.Length; i++)
 		{
 			if(charArray[i] == tagChars[0])
 			{
@@ -125,7 +128,7 @@ class TestParserCharArray : SpTestBtnAction
 			curCharIndex++;
 			
 			int digit;
-			int divider	= isNegative ?	-10 : 10;
+			float divider	= isNegative ?	-10 : 10;
 			for(; curCharIndex < array.Length && IsDigit(array[curCharIndex], out digit); curCharIndex++)
 			{
 				result	+= (float)digit / (float)divider;

@@ -46,7 +46,7 @@ public class VertexTransformTest : MonoBehaviour
 		{
 			Vector2 i1;
 			Vector2 i2;
-			bool result	= GetCirclesIntersect(transform.position.x, transform.position.z, radius, circleTest.transform.position.x, circleTest.transform.position.z, circleTest.radius, out i1, out i2);
+			bool result	= GetCirclesIntersect(transform.position.x, transform.position.y, radius, circleTest.transform.position.x, circleTest.transform.position.y, circleTest.radius, out i1, out i2);
 			Debug.Log(result + " " + i1 + " " + i2);
 
 			movePoints(circleTest);
@@ -58,7 +58,7 @@ public class VertexTransformTest : MonoBehaviour
 
 	}
 	
-	void OnTriggerExit(Collider other)
+	void OnTriggerExit2D(Collider2D other)
 	{
 		Debug.Log ("Collided Exit with " + other.gameObject.name);
 	}
@@ -118,8 +118,8 @@ public class VertexTransformTest : MonoBehaviour
 
 			P1.y = Y01;
 			P2.y = Y02;
-			P1.x = X01;
-			P2.x = X0;
+			P1.x = B != 0f ? X2 + (A - 2f * C * Y01) / (2f * B) : X01;
+			P2.x = B != 0f ? X2 + (A - 2f * C * Y02) / (2f * B) : X02;
 			return true;
 		}
 		else

@@ -108,7 +108,7 @@ namespace ValbeZo{
 				if(_obj != null)
 				{
 					_obj.transform.position = _pos;
-					_obj.transform.localScale = new Vector3(this.radius, this.radius, 0);
+					_obj.transform.localScale = new Vector3(this.radius / 50f, this.radius / 50f, 0);
 				}
 			}
 

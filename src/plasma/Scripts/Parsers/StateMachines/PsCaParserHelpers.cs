@@ -93,7 +93,7 @@ namespace ValbeZo {
             if (hasPoint) {
                 ++curCharIndex;
                 int digit = 0;
-                int divider = result >= 0 && !isNegative ? 10 : -10;
+                float divider = result >= 0 && !isNegative ? 10 : -10;
                 while (curCharIndex < curDataLength && IsDigit(array[curCharIndex], out digit)) {
                     result += digit / (float) divider;
                     divider *= 10;
