@@ -70,6 +70,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RatingShownAgainHasOneRowEachAndOneDividerAboveMyPlaceBeyondFifty()
+        {
+            GameWorld.LogInNew();
+            lock (TestServer.world.Gate)
+            {
+                while (TestServer.world.Profiles.Count < 52) TestServer.world.CreateProfile(System.Guid.NewGuid().ToString("N"), "Filler", "en");
+                TestServer.world.ProfileOf(SystemInfo.deviceUniqueIdentifier).Rating = -100000;
+            }
+            GameWorld.Boot(TestServer.entryPoint);
+            GameWorld.ToMainMenu();
+            Press("BtnRatings");
+            PsUiController.sharedInstance.ShowMessagebox("", "");
+            Press("BtnOk");
+            GameWorld.Run(0.1f);
+            Transform content = GameWorld.Top.transform.Find("Table/Content");
+            int place;
+            Assert.Equal(PsConfigurations.sharedInstance.GetUserRatingTable(PsUsersRatingTable.RatingType.Global, out place).Count, content.GetComponentsInChildren<PsRatingItem>().Length);
+            Assert.True(place > 50);
+            Assert.Equal(content.childCount - 1, content.GetComponentsInChildren<PsRatingItem>().Length);
+        }
+
+        [Fact]
         public void OptionsSaveTheJoystickSwitchLanguageAndSoundAndOpenCredits()
         {
             GameWorld.LogInNew();

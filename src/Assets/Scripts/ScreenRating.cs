@@ -16,7 +16,7 @@ namespace ValbeZo {
         [SerializeField]
         private Transform _itemsParent = null;
 
-        List<PsRatingItem> _items = new List<PsRatingItem>();
+        List<GameObject> _items = new List<GameObject>();
         PsUsersRatingTable.RatingType _currRatingType;
 
         [SerializeField]
@@ -42,7 +42,7 @@ namespace ValbeZo {
 
         void CreateRatingTableList(PsUsersRatingTable.RatingType ratingType) {
             for (int i = 0; i < _items.Count; ++i) {
-                Destroy(_items[i].gameObject);
+                Destroy(_items[i]);
             }
             _items.Clear();
 
@@ -55,12 +55,14 @@ namespace ValbeZo {
                     GameObject divider = Instantiate(_dividerPrefab);
                     divider.transform.SetParent(_itemsParent);
                     divider.transform.localScale = Vector3.one;
+                    _items.Add(divider);
                 }
 
                 PsRatingItem item = Instantiate(_ratingItemPrefab.gameObject).GetComponent<PsRatingItem>();
                 item.transform.SetParent(_itemsParent);
                 item.transform.localScale = Vector3.one;
                 item.Init(list[i]);
+                _items.Add(item.gameObject);
 
                 if (list[i].isI) {
                     userItemTrans = (RectTransform)item.transform;
