@@ -168,12 +168,12 @@ namespace ValbeZo
 		private void OnShopSlotSelect(int index)
 		{
 			StopAllCoroutines();
-			StartCoroutine(CoMoveScrollRect((float)index / (_items.Count - 1)));
+			StartCoroutine(CoMoveScrollRect((float)index / Mathf.Max(1, _items.Count - 1)));
 		}
 
 		private IEnumerator CoMoveScrollRect(float newNormalizedPos)
 		{
-			while (_scrollRect.horizontalNormalizedPosition != newNormalizedPos)
+			while (Mathf.Abs(_scrollRect.horizontalNormalizedPosition - newNormalizedPos) > 0.001f)
 			{
 				_scrollRect.horizontalNormalizedPosition = Mathf.Lerp(_scrollRect.normalizedPosition.x, newNormalizedPos, Time.deltaTime * 3);
 				yield return null;
@@ -199,7 +199,7 @@ namespace ValbeZo
 					index = i;
 				}
 
-				_scrollRect.horizontalNormalizedPosition = ((float)index) / (_items.Count - 1);
+				_scrollRect.horizontalNormalizedPosition = ((float)index) / Mathf.Max(1, _items.Count - 1);
 				_items[index].OnSelect();
 			}
 			else
