@@ -1,4 +1,5 @@
 using System.Linq;
+using Belvatix;
 using Belvatix.Global;
 using UnityEngine;
 using UnityEngine.UI;
@@ -28,6 +29,11 @@ namespace Game.Tests
             Assert.Equal("Nemo", GameWorld.Find<Text>("Header/Name").text);
             Assert.Equal("500", GameWorld.Find<Text>("Header/Coins").text);
             Assert.Equal(3, PsConfigurations.sharedInstance.GetSlots(ResourceType.SHIP).Count);
+
+            // A slot for apps of protocol 0.9 or later is kept by this app (1.0).
+            PsConfigurations.sharedInstance.AddShopSlot(ResourceType.VIP, SpDataModel.Parse("<Slot><iId Value=\"4\"/><MinVersion Value=\"0.9\"/><Price><iResourceType Value=\"0\"/>"
+                + "<iQuantity Value=\"1\"/></Price><Item><iResourceType Value=\"1\"/><iQuantity Value=\"1\"/><iId Value=\"4\"/></Item></Slot>").Get<SpDataModel>("Slot"));
+            Assert.Equal(4, PsConfigurations.sharedInstance.GetSlots(ResourceType.VIP).Count);
         }
 
         [Fact]

@@ -70,7 +70,7 @@ namespace ValbeZo
                         break;
                     default:
                         UnityEngine.Debug.LogWarning("Undefined shop type " + shopType);
-                        break;
+                        return;
                 }
 
                 _slots[shopType].Add(slot);
@@ -172,6 +172,9 @@ namespace ValbeZo
                         check |= true;
                         break;
                     }
+
+                    if (appVersionValue > minVersionValue)
+                        break;
                 }
             }
 
