@@ -167,10 +167,11 @@ namespace Game.Tests
         {
             GameWorld.LogInNew("Nemo");
             using (FriendDevice dory = new FriendDevice("Dory"))
+            using (EntryPoint avatar = new EntryPoint(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAIAAAASFvFNAAAAEElEQVR4nGP4z8AAQQxwFgBB0gX7h/C5SAAAAABJRU5ErkJggg==")))
             {
                 lock (TestServer.world.Gate) TestServer.world.ProfileOf(dory.id).Rating = 1200;
                 string me = SystemInfo.deviceUniqueIdentifier;
-                GameObject.Find("PsWebPageEventsListener").SendMessage("GetFriendList", "[" + WebUser(me, "nemo", true) + "," + WebUser(dory.id, "dory", false) + "]");
+                GameObject.Find("PsWebPageEventsListener").SendMessage("GetFriendList", "[" + WebUser(me, "nemo", true) + "," + WebUser(dory.id, "dory", false, "http://" + avatar.address) + "]");
                 GameWorld.Find<Button>("BtnFriends").Press();
                 GameWorld.RunUntil(() => GameWorld.Top.GetComponentsInChildren<PsFriendItem>().Length == 2);
 
@@ -178,6 +179,9 @@ namespace Game.Tests
                 Assert.Equal(new[] { "dory", "1200", "1" }, new[] { "Name", "Rating", "Rank" }.Select(n => items[0].transform.Find(n).GetComponent<Text>().text));
                 Assert.Equal(5, GameWorld.Top.GetComponentsInChildren<PsFriendItemAdd>().Length);
                 Assert.False(items[1].transform.Find("Btn").gameObject.activeSelf);
+                GameWorld.RunUntil(() => PsUsersLibrary.sharedInstance.GetFriend(dory.id).avatarSprite != null);
+                Rect image = PsUsersLibrary.sharedInstance.GetFriend(dory.id).avatarSprite.rect;
+                Assert.Equal(new[] { 3f, 2f }, new[] { image.width, image.height });
                 Assert.True(items[0].transform.Find("Btn").GetComponent<Button>().Press());
                 Assert.Contains("<sDeviceGuid Value=\"" + me + "\"", dory.Receive("CFEServerEventGameInvite"));
 
@@ -196,9 +200,9 @@ namespace Game.Tests
             }
         }
 
-        static string WebUser(string id, string name, bool isViewer)
+        static string WebUser(string id, string name, bool isViewer, string avatarUrl = "")
         {
-            return "{\"id\":\"" + id + "\",\"username\":\"" + name + "\",\"avatar_url\":\"\",\"account_url\":\"\",\"is_in_game\":true,\"is_viewer\":" + (isViewer ? "true" : "false") + "}";
+            return "{\"id\":\"" + id + "\",\"username\":\"" + name + "\",\"avatar_url\":\"" + avatarUrl + "\",\"account_url\":\"\",\"is_in_game\":true,\"is_viewer\":" + (isViewer ? "true" : "false") + "}";
         }
 
         [Fact]

@@ -19,13 +19,15 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Serves one entry point document until disposed.</summary>
+    /// <summary>Serves one entry point document (or any body) until disposed.</summary>
     internal sealed class EntryPoint : IDisposable
     {
         readonly HttpListener _listener = new HttpListener();
         public readonly int port = GameWorld.FreePort();
 
-        public EntryPoint(string xml)
+        public EntryPoint(string xml) : this(Encoding.UTF8.GetBytes(xml)) { }
+
+        public EntryPoint(byte[] body)
         {
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             _listener.Start();
@@ -35,7 +37,6 @@ namespace Game.Tests
                 {
                     HttpListenerContext c;
                     try { c = await _listener.GetContextAsync(); } catch (Exception) { return; }
-                    byte[] body = Encoding.UTF8.GetBytes(xml);
                     c.Response.OutputStream.Write(body, 0, body.Length);
                     c.Response.Close();
                 }

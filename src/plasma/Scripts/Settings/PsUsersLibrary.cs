@@ -81,6 +81,7 @@ namespace ValbeZo {
 			yield return www;
 			if (www.error != null) {
 				SpDebug.Log("users_library", "avatar of " + user.itemId + " not loaded: " + www.error);
+				www.Dispose();
 				user.SetAvatarDownloadStatusToLoadFailed();
 				if (onFail != null) {
 					onFail();
@@ -88,6 +89,8 @@ namespace ValbeZo {
 				yield break;
 			}
 			Texture2D texture = new Texture2D(1, 1) { name = user.avatarUrl };
+			texture.LoadImage(www.bytes);
+			www.Dispose();
 			Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 			user.SetAvatarSprite(sprite);
 			if (onComplete != null) {
