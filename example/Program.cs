@@ -202,7 +202,8 @@ static class Program
             Transform found = nth > 0 ? named.Skip(nth - 1).FirstOrDefault() : named.LastOrDefault();
             if (found != null) return found.gameObject;
         }
-        GameObject go = PlayerLoop.AllObjects().FirstOrDefault(g => Named(g.transform, name) && g.activeInHierarchy);
+        GameObject[] shown = PlayerLoop.AllObjects().Where(g => Named(g.transform, name) && g.activeInHierarchy).ToArray();
+        GameObject go = nth > 0 ? shown.Skip(nth - 1).FirstOrDefault() : shown.LastOrDefault();
         if (go == null) throw new ArgumentException("no object " + name + " is shown");
         return go;
     }

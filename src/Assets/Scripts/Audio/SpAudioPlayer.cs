@@ -228,6 +228,9 @@ namespace Belvatix.Audio
             {
                 loopsCount = 1;
             }
+            //Wait start delay.
+            yield return new WaitForSeconds(_audioItem.startDelay);
+
             if(loopsCount == 0)
             {
                 if(sourcePlayer.currSubItem.fadeInTime > 0)
@@ -242,9 +245,6 @@ namespace Belvatix.Audio
                     yield return null;
                 }
             }
-
-            //Wait start delay.
-            yield return new WaitForSeconds(_audioItem.startDelay);
 
             while(loopsCount > 0)
             {

@@ -20,9 +20,9 @@ internal class HbScrollRectAndDrag : ScrollRect
     [SerializeField]
     private Button _rightScrollbutton;
     [SerializeField]
-    private readonly float _scrollButtonSpeed = 12f;
+    private float _scrollButtonSpeed = 12f;
     [SerializeField]
-    private readonly int _minChildCount = 5;
+    private int _minChildCount = 5;
 
     private void Start()
     {

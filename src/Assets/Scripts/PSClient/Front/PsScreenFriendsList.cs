@@ -138,7 +138,7 @@ namespace ValbeZo
 					_friendList.Add(friendItem.gameObject);
 				}
 			}
-			int emptySlots = 7 - SpScriptSingleton<PsUsersLibrary>.sharedInstance.GetSortedByRatingsList().Count;
+			int emptySlots = 7 - (place - 1);
 			if (emptySlots > 0)
 			{
 				for (int i = 0; i < emptySlots; i++)

@@ -159,7 +159,7 @@ namespace ValbeZo
 			node.SetupSortingLayerName(_curLayerName);
 			node.SetupWithInitSortingOrder(initSortingOrder);
 
-			_maxOrder += node.orderRangeLength;
+			_maxOrder = node.maxOrder;
 		}
 
 		private void AddChild(GameObject obj, int initSortingOrder)
