@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Belvatix;
 using Belvatix.Global;
 using Belvatix.Network;
@@ -78,6 +79,33 @@ namespace Game.Tests
             Assert.Equal(18, info.blobsAdded[1].id);
             Assert.Equal(0, info.blobsRemovedCount);
             Assert.Equal(0, info.planktonRemovedCount + info.planktonAddedCount);
+        }
+
+        [Fact]
+        public void InfoParsersStepOverACharacterOutsideTheFormat()
+        {
+            PsInfoParserBlob blobs = new PsInfoParserBlob();
+            PsInfoParserPlankton plankton = new PsInfoParserPlankton();
+            string blob = "17;5;2;1;1200;-350.5;420.25;36.5;90;0;1;150.5 \n#18;-1", food = "100;-200;1;3;100;-200 ";
+            Assert.True(Task.Run(() => { blobs.ParseNewInfoString(ref blob); plankton.ParseNewInfoString(ref food); }).Wait(5000), "parsing never ends");
+
+            Assert.Equal(150.5f, blobs.infos[0].magnetRadius);
+            Assert.Equal(18, blobs.infos[blobs.objectsInfoCount - 1].id);
+            Assert.Equal(new Vector2(100f, -200f), plankton.infos[0].newPos);
+        }
+
+        [Fact]
+        public void BlendingCountsTheModifiedObjectsItTakesIn()
+        {
+            PsUpdateGameZoneInfo info = new PsUpdateGameZoneInfo(), other = new PsUpdateGameZoneInfo();
+            other.blobsModified.Add(new PsUpdateGameZoneInfo.BlobInfo { id = 17 });
+            other.planktonModified.Add(new PsUpdateGameZoneInfo.PlanktonInfo { uniqueKey = 9999800 });
+            other.blobsModifiedCount = other.planktonModifiedCount = 1;
+            info.PrepareToBlendWithOtherInfo();
+            info.BlendWithInfo(other);
+            info.BlendWithInfo(other);
+
+            Assert.Equal(new[] { 1, 1 }, new[] { info.blobsModifiedCount, info.planktonModifiedCount });
         }
 
         [Fact]

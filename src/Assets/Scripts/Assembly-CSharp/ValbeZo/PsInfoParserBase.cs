@@ -32,6 +32,12 @@ namespace ValbeZo
 			for ( ; curIndex < str.Length && str[curIndex] == separator; curIndex++);
 			return curIndex;
 		}
+
+		protected int FindNextChar(ref string str, int curIndex, char charToFind)
+		{
+			for ( ; curIndex < str.Length && str[curIndex] != charToFind; curIndex++);
+			return curIndex;
+		}
 		
 		protected int ParseInt(ref string str, int curCharIndex, out int result)
 		{

@@ -40,6 +40,7 @@ namespace ValbeZo
 		{
 			for (int i = 0; i < str.Length; i = SkipAllSeparatorChars(ref str, i, '#'))
 			{
+				int entryStart = i;
 				IncrementObjectsInfoCount();
 				int curInfoIndex = objectsInfoCount - 1;
 				if (_infos.Count < objectsInfoCount)
@@ -107,6 +108,10 @@ namespace ValbeZo
 				i = ParseFloat(ref str, i, out magnetRadius);
 				i = SkipAllSeparatorChars(ref str, i, ';');
 				_infos[curInfoIndex].magnetRadius = magnetRadius;
+				if (i == entryStart)
+				{
+					i = FindNextChar(ref str, i, '#');
+				}
 			}
 		}
 	}

@@ -27,6 +27,7 @@ namespace ValbeZo
 		{
 			for (int i = 0; i < str.Length; i = SkipAllSeparatorChars(ref str, i, '#'))
 			{
+				int entryStart = i;
 				IncrementObjectsInfoCount();
 				int curInfoIndex = objectsInfoCount - 1;
 				if (_infos.Count < objectsInfoCount)
@@ -62,6 +63,10 @@ namespace ValbeZo
 			
 				Vector2 newPos = new Vector2(x, y);
 				_infos[curInfoIndex].newPos = newPos;
+				if (i == entryStart)
+				{
+					i = FindNextChar(ref str, i, '#');
+				}
 			}
 		}
 	}

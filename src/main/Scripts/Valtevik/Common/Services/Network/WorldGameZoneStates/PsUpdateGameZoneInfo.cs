@@ -383,6 +383,10 @@ namespace ValbeZo
 				{
 					_blobsModified.Remove(_blobsModifiedDict[blobInfo.id]);
 				}
+				else
+				{
+					blobsModifiedCount++;
+				}
 				_blobsModifiedDict[blobInfo.id] = blobInfo;
 				_blobsModified.Add(blobInfo);
 			}
@@ -420,6 +424,10 @@ namespace ValbeZo
 				if (_planktonModifiedDict.ContainsKey(planktonInfo.uniqueKey))
 				{
 					_planktonModified.Remove(_planktonModifiedDict[planktonInfo.uniqueKey]);
+				}
+				else
+				{
+					planktonModifiedCount++;
 				}
 				_planktonModifiedDict[planktonInfo.uniqueKey] = planktonInfo;
 				_planktonModified.Add(planktonInfo);
