@@ -108,11 +108,11 @@ namespace GameServer
             return int.TryParse(Str(data, key), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : fallback;
         }
 
-        /// <summary>A float as the client writes it: with the current culture, so '.' or ','.</summary>
+        /// <summary>A float as the protocol writes it, with '.'.</summary>
         public static double Float(SpDataModel data, string key)
         {
             double value;
-            string text = Str(data, key).Trim().Replace(',', '.');
+            string text = Str(data, key).Trim();
             return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Belvatix;
@@ -98,6 +99,17 @@ namespace Game.Tests
             return mine.Count > 0 ? blobs[mine[0]] : null;
         }
 
+        /// <summary>Drags the joystick by this offset and lets it go.</summary>
+        static void Drag(Vector2 offset)
+        {
+            Vector2 stick = GameWorld.Find("Joystick").transform.position;
+            Input.FeedTouches(new Touch { fingerId = 0, position = stick, phase = TouchPhase.Began });
+            PlayerLoop.RunFrame(0.03f);
+            Input.FeedTouches(new Touch { fingerId = 0, position = stick + offset, phase = TouchPhase.Moved });
+            PlayerLoop.RunFrame(0.03f);
+            Input.FeedTouches();
+        }
+
         [Fact]
         public void PlayStartsABattleOverTcpAndUdpWithItsCountdown()
         {
@@ -171,12 +183,7 @@ namespace Game.Tests
             Until(() => MyFish(board.gameField) != null);
             float x = MyFish(board.gameField).transform.position.x;
             float side = x > 0 ? -1f : 1f;   // towards the wider part of the field, away from the nearer wall
-            Vector2 stick = GameWorld.Find("Joystick").transform.position;
-            Input.FeedTouches(new Touch { fingerId = 0, position = stick, phase = TouchPhase.Began });
-            PlayerLoop.RunFrame(0.03f);
-            Input.FeedTouches(new Touch { fingerId = 0, position = stick + new Vector2(side * 150f, 0f), phase = TouchPhase.Moved });
-            PlayerLoop.RunFrame(0.03f);
-            Input.FeedTouches();
+            Drag(new Vector2(side * 150f, 0f));
 
             Until(() => (MyFish(board.gameField).transform.position.x - x) * side > 2f);
             Assert.True(seat.Fish.InX * side > 200);
@@ -251,6 +258,45 @@ namespace Game.Tests
 
             Until(() => sent != null);
             Assert.Equal(100f, sent.data.GetList("RangeSet").Sum(r => r.Get<float>("fValue")), 1);
+        }
+
+        [Fact]
+        public void WithADecimalCommaTheGameServerGetsTheInputAndPingsTimedFromTheirOwnSending()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                ToBattle(out Seat seat);
+                GameWorld.SetField(PsGamePingReporter.sharedInstance, "_pingInterval", 1);
+                List<float> pings = new List<float>();
+                SpEventDispatcher.sharedInstance.Subscribe("on_ping_val_got", p => pings.Add(p.GetValue<float>("ping_val")));
+                Drag(new Vector2(100f, 60f));
+                Until(() => seat.Fish.InX > 100 && pings.Count > 0);
+
+                int count = pings.Count;
+                lock (TestServer.world.Gate) Wait(2.5f);   // the game server answers nothing meanwhile, and the client pings on
+                Until(() => pings.Count >= count + 2);
+                Assert.InRange(pings.Max(), 1.4f, 4f);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void GameServerRefusingTheStartLeavesNoUdpRepeatsAfterTheSessionEnds()
+        {
+            ToMainMenu();
+            PsSessionController.sharedInstance.frontend.clientSessionGuid = "unknown";
+            GameWorld.Find<Button>("BtnPlay").Press();
+            Until(() => GameWorld.Top.type == PsUiScreen.Type.Messagebox);
+            GameWorld.Find<Button>("BtnOk").Press();
+            Assert.Null(PsSessionController.sharedInstance.gameRoom);
+
+            Wait(2.5f);
+            Assert.Null(GameObject.Find("send_udp_start_game_coroutine_obj"));
         }
 
         [Fact]

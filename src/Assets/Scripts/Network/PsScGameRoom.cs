@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Text;
 using System.Collections;
 
@@ -121,6 +122,7 @@ namespace ValbeZo
 
         protected override void DoEndSession()
         {
+            _isNeedUdpSendStartGame = false;
             if (isConnected)
             {
                 SendAction(new ActionGsClientFinishedGame());
@@ -199,7 +201,7 @@ namespace ValbeZo
         {
             _builderTemp.Length = 0;
             _builderTemp.Append(SEND_PING_MSG_START);
-            _builderTemp.Append(pingVal);
+            _builderTemp.Append(pingVal.ToString(CultureInfo.InvariantCulture));
             _builderTemp.Append(MSG_END);
             SendDataString(_builderTemp.ToString(), false);
         }
@@ -259,9 +261,9 @@ namespace ValbeZo
             _builderTemp.Length = 0;
             _builderTemp.Append(SEND_INPUT_VECTOR_START);
             _builderTemp.Append(SEND_INPUT_BEFORE_MOVE_VECT_X);
-            _builderTemp.Append(inputParam.movementVector.x * 250);
+            _builderTemp.Append((inputParam.movementVector.x * 250).ToString(CultureInfo.InvariantCulture));
             _builderTemp.Append(SEND_INPUT_BEFORE_MOVE_VECT_Y);
-            _builderTemp.Append(inputParam.movementVector.y * 250);
+            _builderTemp.Append((inputParam.movementVector.y * 250).ToString(CultureInfo.InvariantCulture));
             _builderTemp.Append(SEND_INPUT_BEFORE_TICK_NUMBER);
             _builderTemp.Append(lastAppliedTickNumber);
             _builderTemp.Append(MSG_END);

@@ -79,7 +79,7 @@ namespace ValbeZo
 
         private void OnGotGsPong(SpEventParam param)
         {
-            float ping = Time.realtimeSinceStartup - _pingSentTime;
+            float ping = Time.realtimeSinceStartup - param.GetValue<SpAction>("reply").data.Get<float>("fPing");   // the pong echoes its ping's send time
             SpEventDispatcher.sharedInstance.Send("on_ping_val_got", "ping_val", ping);
         }
 
