@@ -13,7 +13,7 @@ namespace ValbeZo
 
         public ActionGsReconnect(string sessionGuid) : base("CClientActionReconnect", true)
         {
-            data.Add<string>("sSessionGuid ", sessionGuid);
+            data.Add<string>("sSessionGuid", sessionGuid);
         }
 
         public override bool IsExpectedReply(SpAction reply)

@@ -14,7 +14,7 @@ namespace ValbeZo
 
         public ActionGsStartGame(string roomGuid, string clientGuid, bool isNeedUdpSupport, string friendCode) : base("CClientActionStartGame", false)
         {
-            data.Add<string>("sSessionGuid ", clientGuid);
+            data.Add<string>("sSessionGuid", clientGuid);
             data.Add<int>("iGameType",  0);
             data.Add<bool>("bUDPSupport", isNeedUdpSupport);
             if (friendCode != string.Empty)

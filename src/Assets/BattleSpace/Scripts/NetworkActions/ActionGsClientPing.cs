@@ -13,7 +13,7 @@ namespace ValbeZo
 
         public ActionGsClientPing(float averagePing) : base("CRoomActionPing", true)
         {
-            data.Add<float>("fPing ", averagePing);
+            data.Add<float>("fPing", averagePing);
         }
 
         public override bool IsExpectedReply(SpAction reply)

@@ -24,7 +24,7 @@ namespace ValbeZo
 		//can be extended by new Ctors if needed
 		public ActionFeCreateProfile(string name) : base("CClientActionCreateProfile", true)
 		{
-			data.Add ("sName ", name);
+			data.Add ("sName", name);
 			_guidList = new List<Belvatix.SpDataModel> ();
 		}
 
@@ -37,7 +37,7 @@ namespace ValbeZo
 		/// <param name="locale">Locale.</param>
 		public ActionFeCreateProfile(string deviceGuid, string guidType, string authKey, string locale) : base("CClientActionCreateProfile", true)
 		{
-			data.Add ("sDeviceGuid ", deviceGuid);
+			data.Add ("sDeviceGuid", deviceGuid);
 			data.Add ("iGuidType", guidType);
 			data.Add ("sAuthKey", authKey);
 			data.Add ("sLocale", locale);

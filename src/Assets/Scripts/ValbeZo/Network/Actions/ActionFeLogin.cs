@@ -72,8 +72,8 @@ namespace ValbeZo
 			: base("CClientActionLogin", true)
 		{
 			data.Add ("sDeviceGuid", deviceGuid);
-			data.Add ("iGuidType ", guidType);
-			data.Add ("sAuthKey ", authKey);
+			data.Add ("iGuidType", guidType);
+			data.Add ("sAuthKey", authKey);
 		}
 
 		#endregion // Ctors
