@@ -179,15 +179,14 @@ namespace ValbeZo
         private void ParseEntryPointXML()
         {
             SpDataModel entryPointDataModel = SpDataModel.CreateDataModel(XmlReader.Create(new StringReader(_entryPoint.text)));
+            _supportedServers = new List<ServerParams>();
+            _notSupportedServersCount = 0;
             if(!entryPointDataModel.Contains("ServerSet"))
             {
                 SpScriptSingleton<PsErrorHandler>.sharedInstance.ShowErrorMessage(SpScriptSingleton<PsLocalization>.sharedInstance["entry_point_error"], true, true, false);
                 return;
             }
 
-            _supportedServers = new List<ServerParams>();
-            _notSupportedServersCount = 0;
-            
             var sortedServers = GetSortedByWeightList(entryPointDataModel.GetList("ServerSet"));
             foreach(var server in sortedServers)
             {

@@ -8,8 +8,7 @@ namespace ValbeZo
 
 		public void ParseNewByteArray(byte[] arrayBytes, bool isPacked)
 		{
-			Encoding.UTF8.GetChars(arrayBytes, 0, arrayBytes.Length, _charBuffer, 0);
-			int charLength = arrayBytes.Length;
+			int charLength = Encoding.UTF8.GetChars(arrayBytes, 0, arrayBytes.Length, _charBuffer, 0);
 			DoParseNewByteArray(ref _charBuffer, charLength, isPacked);
 		}
 
