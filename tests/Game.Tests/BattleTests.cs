@@ -223,7 +223,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GrowingFishAsksForALowerTickRateAndAppliesIt()
+        public void GrowingFishAsksForALowerTickRateAndShrinkingOneForAHigherAndAppliesThem()
         {
             PsScreenStarCrushGameBoard board = ToBattle(out Seat seat);
             Assert.Equal(2, GameWorld.GetField(board.gameField, "_applyTickNumberInc"));
@@ -234,6 +234,10 @@ namespace Game.Tests
             Until(() => (int)GameWorld.GetField(board.gameField, "_curTickRate") == 10);
             Assert.Equal(10, seat.Rate);
             Assert.Equal(3, GameWorld.GetField(board.gameField, "_applyTickNumberInc"));
+
+            lock (TestServer.world.Gate) seat.Fish.Mass = 500;
+            Until(() => (int)GameWorld.GetField(board.gameField, "_curTickRate") == 15);
+            Assert.Equal(15, seat.Rate);
         }
 
         [Fact]

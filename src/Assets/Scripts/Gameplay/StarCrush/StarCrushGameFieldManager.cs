@@ -396,11 +396,11 @@ namespace ValbeZo
             }
             else if (prevMass > 18000f && newMass <= 18000f)
             {
-                newTickRate = 15;
+                newTickRate = 10;
             }
             else if (prevMass > 900f && newMass <= 900f)
             {
-                newTickRate = 10;
+                newTickRate = 15;
             }
 
             bool canSend = newTickRate != _curTickRate && newTickRate != _lastRequestedTickRate;
