@@ -19,7 +19,18 @@ namespace UnityEngine
         public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
 
+        /// <summary>As in Unity: the renderer's own copy of its shared material, made on first use after each assignment.</summary>
         public Material material
+        {
+            get
+            {
+                if (sharedMaterial.owner != this) m_Material = new Material(m_Material) { owner = this };
+                return m_Material;
+            }
+            set { m_Material = value; }
+        }
+
+        public Material sharedMaterial
         {
             get
             {
@@ -28,8 +39,6 @@ namespace UnityEngine
             }
             set { m_Material = value; }
         }
-
-        public Material sharedMaterial { get { return material; } set { m_Material = value; } }
         public Material[] materials { get { return m_Materials; } set { m_Materials = value; } }
     }
 

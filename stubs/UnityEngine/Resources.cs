@@ -116,6 +116,7 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
         public int renderQueue { get; set; }
+        internal Renderer owner;   // the renderer whose own copy this is (Renderer.material)
 
         public void SetColor(string propertyName, Color value) { if (propertyName == "_Color") color = value; }
         public void SetFloat(string propertyName, float value) { }

@@ -162,6 +162,11 @@ namespace Game.Tests
             Assert.NotEmpty((Dictionary<int, PsPlankton>)GameWorld.GetField(field, "_scenePlankton"));
             Assert.Contains(blobs.Values, o => o is PsThorn);
             Assert.Equal("1. " + seat.Room.Bot.Name, GameWorld.Find<Text>("Name1").text);
+
+            PsPlayer me = (PsPlayer)MyFish(field);   // as updates turn it invisible and visible again
+            me.TryChangeVisibility(false, true);
+            me.TryChangeVisibility(true, true);
+            Assert.Equal(1f, me.transform.Find("Defence").GetComponent<MeshRenderer>().sharedMaterial.color.a);
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace ValbeZo
 
                 if (_material == null)
                 {
-                    _material = _meshRenderer.material;
+                    _material = _meshRenderer.sharedMaterial;
                 }
             }
         }
