@@ -277,6 +277,7 @@ namespace ValbeZo
             }
 
             _delayCounter = new PsDelayCounter();
+            _updateInfoManager.SetDelayInfoCounter(_delayCounter);
 
             _isGameOver = false;
             StartUpdateInput();
@@ -416,7 +417,7 @@ namespace ValbeZo
         {
             if (inputManager.isSignificantChange)
             {
-                inputManager.ResetIsSignificantChange();
+                _timeElapsedFromSendInput = 0f;
             }
 
             if (_isNeedUpdateInput && _isConnected)
@@ -1030,9 +1031,11 @@ namespace ValbeZo
             foreach (var item in _scenePlankton)
             {
                 _objectsPool.ReleaseGameFieldObject(item.Value);
+                _lerpManager.TryDeleteTask(item.Key);
             }
 
             _scenePlankton.Clear();
+            _planktonWithLerpTaskIds.Clear();
             _sceneBlobs.Clear();
             _sceneBlobIds.Clear();
             _clientBlobIds.Clear();
