@@ -137,9 +137,10 @@ namespace ValbeZo
                     if (_coFlashCoop != null)
                     {
                         StopCoroutine(_coFlashCoop);
-                        ChangeVisibilityAlphaOne();
+                        if (_isVisible)
+                            ChangeVisibilityAlphaOne();
                         _coFlashCoop = null;
-                        _coopTrianglesGO.SetActive(false);
+                        _coopTrianglesGO.SetActive(_coopMode);
                     }
                 }
 
@@ -295,7 +296,7 @@ namespace ValbeZo
         {
             bool isPausedToSet = screenRadius < radiusForPausedAnimation;
 
-            _fishAnimation.SetAnimation(isPaused, screenRadius);
+            _fishAnimation.SetAnimation(isPausedToSet, screenRadius);
             if(isPausedToSet != isPaused)
             {
                 isPaused = isPausedToSet;
@@ -373,6 +374,7 @@ namespace ValbeZo
             _coopMode = false;
             _flashCoopMode = false;
             _curCoopColorIndex = -1;
+            _curFlashCoopColorIndex = -1;
             _coFlashCoop = _coImmortal = null;
             _isVisible = true;
             isPaused = false;
@@ -498,7 +500,8 @@ namespace ValbeZo
                 alpha = Mathf.Abs(Mathf.Sin(t)) * (1f - _immortalMinAlpha) + _immortalMinAlpha;
 
                 t += Time.deltaTime * _immortalChangeAlphaSpeed;
-                ChangeVisibilityAlpha(alpha);
+                if (_isVisible)
+                    ChangeVisibilityAlpha(alpha);
                 yield return null;
             }
         }
