@@ -50,12 +50,12 @@ namespace ValbeZo
                 MirrorMoveRect();
             }
 
+            _isMovable = isMovable;
+
             if (!isVisible)
             {
                 _isMovable = false;
             }
-
-            _isMovable = isMovable;
         }
 
         public bool CheckTouchInJoystick(Vector2 screenPoint)

@@ -80,6 +80,7 @@ namespace ValbeZo
         public void Init(StarCrushGameFieldManager gameField, PsLerpTaskManager lerpTaskManager)
         {
             _lerpTask = null;
+            _isFirstPositionUpdate = true;
             _speedCoeff = 1;
             _zoomFactor = _screenKoeff;
             _camera.orthographicSize = _screenKoeff;
@@ -205,7 +206,7 @@ namespace ValbeZo
             while (elapsed < time)
             {
                 cachedTransform.position = Vector3.Lerp(startPos, point, elapsed / time);
-                elapsed += Time.deltaTime;
+                elapsed += Time.deltaTime * _speedCoeff;
                 yield return null;
             }
         }

@@ -62,7 +62,7 @@ namespace ValbeZo
                 if (Vector3.Angle(_prevSignificantChangeVectorVal, value) > MIN_DIRECTION_CORRECTION_ANGLE)
                 {
                     _isSignificantChange = true;
-                    _prevSignificantChangeVectorVal = movementVector;
+                    _prevSignificantChangeVectorVal = value;
                 }
 
                 _angleDiff = Vector2.Angle(value, _curMoveVector);

@@ -119,7 +119,7 @@ namespace ValbeZo {
 
         IEnumerator CoTimer(int cooldownTime)
         {
-            float timeInSeconds = cooldownTime / 1000;
+            float timeInSeconds = cooldownTime / 1000f;
             _timerText.text = (((int)timeInSeconds / 60) + ":" + ((int)timeInSeconds % 60) + "");
             while (timeInSeconds > 0)
             {

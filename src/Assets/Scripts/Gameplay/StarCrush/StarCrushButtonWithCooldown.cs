@@ -60,6 +60,7 @@ namespace ValbeZo
         private bool _cooldownActive;
         private float _xOffset = -80;
         bool _checkServerUpdate = true;
+        private Coroutine _coAnimateCooldown;
 
         BoostType _boostType;
 
@@ -194,9 +195,10 @@ namespace ValbeZo
                     && ((_cooldownActive == true)
                         || _boostActive == true))
                 {
-                    StopAllCoroutines();
+                    if (_coAnimateCooldown != null)
+                        StopCoroutine(_coAnimateCooldown);
                     _resetCooldownTime = Time.realtimeSinceStartup + _cooldownTime;
-                    StartCoroutine(AnimateCooldown());
+                    _coAnimateCooldown = StartCoroutine(AnimateCooldown());
                 }
             }
         }

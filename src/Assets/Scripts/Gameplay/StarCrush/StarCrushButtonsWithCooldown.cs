@@ -426,7 +426,10 @@ namespace ValbeZo
             while (inputManager.targetMoveVector == Vector3.zero)
                 yield return null;
 
-            StartCoroutine(CoShowArrow(_inputArrow, null));
+            TryStopCoroutine(_coHideInputArrow);
+            TryStopCoroutine(_coShowInputArrow);
+            _coHideInputArrow = null;
+            _coShowInputArrow = StartCoroutine(CoShowArrow(_inputArrow, null));
 
             yield break;
         }

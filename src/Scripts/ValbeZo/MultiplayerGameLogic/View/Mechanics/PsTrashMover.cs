@@ -17,8 +17,8 @@ namespace ValbeZo
         {
             _trashTransform = transform;
             
-            _x = _trashTransform.position.x;
-            _y = _trashTransform.position.y;
+            _x = _trashTransform.localPosition.x;
+            _y = _trashTransform.localPosition.y;
             _a = UnityEngine.Random.Range(-3f, 3f);
             _b = UnityEngine.Random.Range(-2f, 2f);
             _resVector = Vector3.zero;
