@@ -174,6 +174,11 @@ namespace Game.Tests
             Assert.NotEmpty((Dictionary<int, PsPlankton>)GameWorld.GetField(field, "_scenePlankton"));
             Assert.Contains(blobs.Values, o => o is PsThorn);
             Assert.Equal("1. " + seat.Room.Bot.Name, GameWorld.Find<Text>("Name1").text);
+
+            PsPlayer me = (PsPlayer)MyFish(field);   // as updates turn it invisible and visible again
+            me.TryChangeVisibility(false, true);
+            me.TryChangeVisibility(true, true);
+            Assert.Equal(1f, me.transform.Find("Defence").GetComponent<MeshRenderer>().sharedMaterial.color.a);
         }
 
         [Fact]
@@ -230,7 +235,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GrowingFishAsksForALowerTickRateAndAppliesIt()
+        public void GrowingFishAsksForALowerTickRateAndShrinkingOneForAHigherAndAppliesThem()
         {
             PsScreenStarCrushGameBoard board = ToBattle(out Seat seat);
             Assert.Equal(2, GameWorld.GetField(board.gameField, "_applyTickNumberInc"));
@@ -241,6 +246,10 @@ namespace Game.Tests
             Until(() => (int)GameWorld.GetField(board.gameField, "_curTickRate") == 10);
             Assert.Equal(10, seat.Rate);
             Assert.Equal(3, GameWorld.GetField(board.gameField, "_applyTickNumberInc"));
+
+            lock (TestServer.world.Gate) seat.Fish.Mass = 500;
+            Until(() => (int)GameWorld.GetField(board.gameField, "_curTickRate") == 15);
+            Assert.Equal(15, seat.Rate);
         }
 
         [Fact]
