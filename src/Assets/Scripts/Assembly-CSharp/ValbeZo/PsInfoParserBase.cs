@@ -76,7 +76,7 @@ namespace ValbeZo
 			{
 				curCharIndex++;
 				int digit;
-				int pointPartPosDelimeter = isNegative ? -10 : 10;
+				float pointPartPosDelimeter = isNegative ? -10 : 10;
 				while (curCharIndex < str.Length && IsDigit(str[curCharIndex], out digit))
 				{
 					result += digit / (float) pointPartPosDelimeter;
