@@ -78,6 +78,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LongMessagesAreSentCompressedAndReadBack()
+        {
+            SpPackageProcessHelper helper = new SpPackageProcessHelper();
+            string message = "<Message sAction=\"CClientActionSetCustomData\"><Data><sCustomData Value=\"" + new string('x', 60000) + "\" /></Data></Message>";
+            for (int i = 0; i < 2; i++)
+            {
+                byte[] bytes = new SpPackage(message, helper).GetBytes();
+                Assert.True(bytes.Length < 10000);
+                SpPackage read = new SpPackage(new SpPackageProcessHelper());
+                int index = 0;
+                Assert.True(read.Extract(bytes, bytes.Length, ref index));
+                Assert.Equal(message, Encoding.UTF8.GetString(read.dataBytes));
+            }
+        }
+
+        [Fact]
         public void StreamFramesAreExtractedOnlyWhenWhole()
         {
             SpPackageProcessHelper helper = new SpPackageProcessHelper();

@@ -56,8 +56,8 @@ namespace Belvatix.Network
 
         public bool IsCompressed(byte[] bytes)
         {
-            bool result = true;
-            if (bytes.Length >= _compressedDataPrefixBytes.Length)
+            bool result = bytes.Length >= _compressedDataPrefixBytes.Length;
+            if (result)
             {
                 for (int i = 0; i < _compressedDataPrefixBytes.Length; ++i)
                 {
@@ -77,6 +77,7 @@ namespace Belvatix.Network
 
             _memoryStream.SetLength(0);
             DeflaterOutputStream compressor = new DeflaterOutputStream(_memoryStream);
+            compressor.IsStreamOwner = false;
             try
             {
                 compressor.Write(inBytes, 0, inBytes.Length);

@@ -30,7 +30,7 @@ namespace Belvatix.Network
             _starter = 0xFFFF;
             _realData = Encoding.UTF8.GetBytes(data);
             _processedData = DataToSend(_realData);
-            _dataSize = _realData.Length + 4;
+            _dataSize = _processedData.Length + 4;
         }
 
         /* default size of byte area for message length, package info and checksum 
@@ -82,9 +82,9 @@ namespace Belvatix.Network
             byte[] b1 = BitConverter.GetBytes(_starter);
 
             byte[] b2 = BitConverter.GetBytes(_dataSize);
-            byte[] b4 = BitConverter.GetBytes(SpCrc32.CalcCRC(_realData));
+            byte[] b4 = BitConverter.GetBytes(SpCrc32.CalcCRC(_processedData));
 
-            byte[] b3 = new byte[b1.Length + _realData.Length + b2.Length + b4.Length];
+            byte[] b3 = new byte[b1.Length + _processedData.Length + b2.Length + b4.Length];
 
             int i = 0;
             byte[] n = BitConverter.GetBytes(_starter);
@@ -100,7 +100,7 @@ namespace Belvatix.Network
             Buffer.BlockCopy(n, 0, b3, i, n.Length);
             i += n.Length;
 
-            n = BitConverter.GetBytes(SpCrc32.CalcCRC(_realData));
+            n = BitConverter.GetBytes(SpCrc32.CalcCRC(_processedData));
             Buffer.BlockCopy(n, 0, b3, i, n.Length);
 
             return b3;
@@ -156,7 +156,7 @@ namespace Belvatix.Network
             _dataSize = BitConverter.ToInt32(bytes, communicationIndex);
             communicationIndex += 4;
             long packageSize = 6 + _dataSize;
-            if (packageSize > amountOfData)
+            if (_dataSize < 4 || packageSize > amountOfData)
                 return false;
 
             // subtract the size of _checksum, which belongs to fixed bool part of the _package
@@ -173,7 +173,7 @@ namespace Belvatix.Network
                 _starter = 0xFFFE;
 
             bool valid = IsValid;
-            _isPacked = _processedData[0] == 0xFE;
+            _isPacked = _processedData.Length > 0 && _processedData[0] == 0xFE;
             if (valid)
                 index = communicationIndex;
 
