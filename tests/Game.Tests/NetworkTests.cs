@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Belvatix;
 using Belvatix.Network;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
@@ -91,6 +97,88 @@ namespace Game.Tests
                 Assert.True(read.Extract(bytes, bytes.Length, ref index));
                 Assert.Equal(message, Encoding.UTF8.GetString(read.dataBytes));
             }
+        }
+
+        [Fact]
+        public void UdpDatagramsThatFailTheirChecksAreDroppedAndTheNextOnesRead()
+        {
+            GameWorld.Start();
+            SpConnection.ipv6ProbeHost = "no-such-host.invalid";
+            TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
+            tcp.Start();
+            int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
+            using UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+            byte[] good = Encoding.UTF8.GetBytes("<Message sAction=\"A\"><Data /></Message>");
+            Task.Run(() =>
+            {
+                IPEndPoint from = null;
+                udp.Receive(ref from);
+                udp.Receive(ref from);
+                udp.Send(Encoding.UTF8.GetBytes("ACK"), 3, from);
+                udp.Receive(ref from);
+                foreach (byte[] d in new[] { Frame(good, 12345u), new byte[] { 0xFF, 0xFF, 2, 0, 0, 0, 0, 0, 0, 0 }, Frame(good) })
+                {
+                    udp.Send(d, d.Length, from);
+                }
+            });
+            SpConnection connection = new SpConnection("127.0.0.1", "localhost", port, true);
+            connection.Open();
+            GameWorld.RunUntil(() => { connection.Update(); return connection.hasUdpPackages; });
+            Assert.Equal(good, connection.TryReadUdp().dataBytes);
+            connection.Close(false);
+            tcp.Stop();
+        }
+
+        [Fact]
+        public void ClosingWhileConnectingOrWithUdpFailedClosesTheTcpSocket()
+        {
+            GameWorld.Start();
+            TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
+            tcp.Start();
+            int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
+            SpConnection[] left = new SpConnection[3];
+            for (int i = 0; i < left.Length; i++)
+            {
+                left[i] = new SpConnection("127.0.0.1", "localhost", port, false);
+                left[i].Open();
+                left[i].Interrupt();
+            }
+            Thread.Sleep(300);
+            Assert.DoesNotContain(left, c => c.isConnected);
+
+            SpConnection connection = new SpConnection("127.0.0.1", "localhost", port, true);
+            SpSocketBase socket = (SpSocketBase)GameWorld.GetField(connection, "_socket");
+            connection.Open();
+            GameWorld.RunUntil(() => connection.isFailed && socket.connectionState == ConnectionState.Connected);
+            connection.Close(false);
+            Assert.Equal(ConnectionState.Disconnected, socket.connectionState);
+            tcp.Stop();
+        }
+
+        [Fact]
+        public void WebSocketMessagesAreReadWholeAfterASlowHandshake()
+        {
+            GameWorld.Start();
+            int port = GameWorld.FreePort();
+            HttpListener http = new HttpListener();
+            http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            http.Start();
+            byte[] payload = Encoding.UTF8.GetBytes(new string('x', 8000));
+            byte[] message = Enumerable.Range(0, 6).SelectMany(i => Frame(payload, i == 0 ? 12345u : (uint?)null)).ToArray();
+            Task.Run(async () =>
+            {
+                HttpListenerContext context = await http.GetContextAsync();
+                await Task.Delay(500);
+                var ws = (await context.AcceptWebSocketAsync(null)).WebSocket;
+                await ws.SendAsync(new ArraySegment<byte>(message), WebSocketMessageType.Binary, true, CancellationToken.None);
+            });
+            SpWebSocket socket = new SpWebSocket(new SpConnection("127.0.0.1", "127.0.0.1", port, false));
+            socket.Connect("127.0.0.1", "127.0.0.1", port, SpSocketBase.ConnectionType.IPv4);
+            GameWorld.RunUntil(() => { socket.Update(); return socket.connectionState != ConnectionState.Connecting; });
+            Assert.Equal(ConnectionState.Connected, socket.connectionState);
+            int count = 0;
+            GameWorld.RunUntil(() => { socket.Update(); while (socket.Read(false) != null) count++; return count == 5; });
+            http.Abort();
         }
 
         [Fact]

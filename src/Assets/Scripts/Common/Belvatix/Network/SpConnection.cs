@@ -35,7 +35,15 @@ namespace Belvatix.Network
             _monoBehaviour = _gameObject.AddComponent<CoroutineStarter>();
 
             _connectionType = SpSocketBase.ConnectionType.IPv4;
-            var hostEntry = Dns.GetHostEntry(ipv6ProbeHost);
+            IPHostEntry hostEntry = null;
+            try
+            {
+                hostEntry = Dns.GetHostEntry(ipv6ProbeHost);
+            }
+            catch (SocketException)
+            {
+                // offline or no answer for the probe host: IPv4 stays
+            }
             if (hostEntry != null) {
                 var addresses = hostEntry.AddressList;
                 foreach (var t in addresses)
@@ -146,7 +154,7 @@ namespace Belvatix.Network
 
         public void Close(bool isTemporary)
         {
-            if (!isConnected)
+            if (_socket.connectionState != ConnectionState.Connected && !(_isUpdSupported && _udpSocket.connectionState == ConnectionState.Connected))
                 return;
 
             UnityEngine.Debug.Log("closing connection");

@@ -24,6 +24,7 @@ namespace Belvatix.Network
         private IList<SpPackage> _inPackageBuffer = new List<SpPackage>();
         private MemoryStream _readStream = new MemoryStream();
         private byte[] _readBufferBytes = new byte[BUFFER_SIZE];
+        private readonly object _stateLock = new object();
 
         public SpIpSocket(SpConnection parent)
         {
@@ -67,17 +68,20 @@ namespace Belvatix.Network
 
         public override void Disconnect()
         {
-            bool isDisconnectionFinished = (_connectionState == ConnectionState.Disconnected || _connectionState == ConnectionState.WasNeverConnected);
-            if (isDisconnectionFinished)
-                return;
-
-            if (_tcpClient != null)
+            lock (_stateLock)
             {
-                _tcpClient.Close();
-                _tcpClient = null;
-                _stream = null;
+                bool isDisconnectionFinished = (_connectionState == ConnectionState.Disconnected || _connectionState == ConnectionState.WasNeverConnected);
+                if (isDisconnectionFinished)
+                    return;
+
+                if (_tcpClient != null)
+                {
+                    _tcpClient.Close();
+                    _tcpClient = null;
+                    _stream = null;
+                }
+                _connectionState = ConnectionState.Disconnected;
             }
-            _connectionState = ConnectionState.Disconnected;
         }
 
         public override SpPackage Read(bool keepCommand)
@@ -190,16 +194,29 @@ namespace Belvatix.Network
             {
                 client.Connect(host, port);
                 client.NoDelay = true;
-                _stream = client.GetStream();
-                _tcpClient = client;
-                _connectionState = ConnectionState.Connected;
+                lock (_stateLock)
+                {
+                    // disconnected while connecting: the new client is closed, not kept
+                    if (_connectionState != ConnectionState.Connecting)
+                    {
+                        client.Close();
+                        return;
+                    }
+                    _stream = client.GetStream();
+                    _tcpClient = client;
+                    _connectionState = ConnectionState.Connected;
+                }
                 LogMessage("tcp socket connected");
             }
             catch (Exception ex)
             {
                 LogMessage("Client Connect FAILED " + host + ":" + port + " : " + ex.Message);
                 client.Close();
-                _connectionState = ConnectionState.Failed;
+                lock (_stateLock)
+                {
+                    if (_connectionState == ConnectionState.Connecting)
+                        _connectionState = ConnectionState.Failed;
+                }
             }
         }
 

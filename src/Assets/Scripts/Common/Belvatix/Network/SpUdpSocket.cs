@@ -71,7 +71,8 @@ namespace Belvatix.Network
         public override void Disconnect()
         {
             bool isDisconnectionFinished = (_connectionState == ConnectionState.Disconnected || _connectionState == ConnectionState.WasNeverConnected);
-            if (isDisconnectionFinished)
+            // the connecting thread owns the client until it has connected or failed
+            if (isDisconnectionFinished || _connectionState == ConnectionState.Connecting)
                 return;
 
             _udpClient.Close();
@@ -148,7 +149,11 @@ namespace Belvatix.Network
                         bool success = package.Extract(_readBufferBytesActive, dataSize, ref _bufferDataStartIndex);
 
                         if (!success)
+                        {
+                            // a datagram holds whole frames: what of it fails to extract is dropped, else it blocks all after it
+                            _bufferDataStartIndex = _bufferValidDataEndIndex;
                             break;
+                        }
 
                         if (package.IsValid)
                         {
@@ -257,7 +262,7 @@ namespace Belvatix.Network
                 }
                 catch (SocketException ex)
                 {
-                    if (ex.ErrorCode == (int)SocketError.TimedOut)
+                    if (ex.SocketErrorCode == SocketError.TimedOut)
                     {
                         attempts++;
                         if (attempts > maxAttempts)

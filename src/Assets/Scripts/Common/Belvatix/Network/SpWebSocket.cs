@@ -134,8 +134,11 @@ namespace Belvatix.Network
 
             int receivedDataSize = data.Length;
             int dataSize = _bufferValidDataEndIndex - _bufferDataStartIndex;
-            if (BUFFER_SIZE - _bufferValidDataEndIndex < receivedDataSize)
+            if (_readBufferBytesActive.Length - _bufferValidDataEndIndex < receivedDataSize)
             {
+                // a message that does not fit with what is kept gets buffers large enough for both
+                if (_readBufferBytesIdle.Length < dataSize + receivedDataSize)
+                    _readBufferBytesIdle = new byte[dataSize + receivedDataSize];
                 Buffer.BlockCopy(_readBufferBytesActive, _bufferDataStartIndex, _readBufferBytesIdle, 0, dataSize);
 
                 byte[] tempBuffer = _readBufferBytesActive;
@@ -146,7 +149,7 @@ namespace Belvatix.Network
                 _bufferValidDataEndIndex = dataSize;
             }
 
-            int availableFreeBufferSpace = BUFFER_SIZE - _bufferValidDataEndIndex;
+            int availableFreeBufferSpace = _readBufferBytesActive.Length - _bufferValidDataEndIndex;
             int bytesToRead = (int)((receivedDataSize <= availableFreeBufferSpace) ? receivedDataSize : availableFreeBufferSpace);
 
             Buffer.BlockCopy(data, 0, _readBufferBytesActive, _bufferValidDataEndIndex, bytesToRead);
@@ -161,7 +164,17 @@ namespace Belvatix.Network
                 bool success = package.Extract(_readBufferBytesActive, dataSize, ref _bufferDataStartIndex);
 
                 if (!success)
-                    break;
+                {
+                    // a whole frame that fails its checks is skipped (all that is kept, after a wrong start or size), else it blocks all after it
+                    if (dataSize < 10)
+                        break;
+                    int frameSize = 6 + BitConverter.ToInt32(_readBufferBytesActive, _bufferDataStartIndex + 2);
+                    bool isFrameStart = BitConverter.ToUInt16(_readBufferBytesActive, _bufferDataStartIndex) == 0xFFFF && frameSize >= 10;
+                    if (isFrameStart && frameSize > dataSize)
+                        break;
+                    _bufferDataStartIndex = isFrameStart ? _bufferDataStartIndex + frameSize : _bufferValidDataEndIndex;
+                    continue;
+                }
                 if (package.IsValid)
                     _inPackageBuffer.Enqueue(package);
             }
@@ -180,7 +193,7 @@ namespace Belvatix.Network
 
         private void CheckConnectionState()
         {
-            if (!_webSocket.isConnected)
+            if (_connectionState == ConnectionState.Connected && !_webSocket.isConnected)
             {
                 _connectionState = ConnectionState.Failed;
                 SpDebug.Log("connection failed");
