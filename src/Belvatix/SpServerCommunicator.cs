@@ -320,7 +320,7 @@ namespace Belvatix.Network
         {
             _isReconnecting = true;
             Disconnect(true);
-            Connect();
+            Connect(true);
         }
 
         private void StartSession(bool isReconnect)

@@ -35,6 +35,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TryReconnectReconnectsTheKeptFrontEndConnection()
+        {
+            GameWorld.LogInNew();
+            bool? reconnected = null;
+            SpEventDispatcher.sharedInstance.Subscribe("on_got_fe_reconnect_result", p => reconnected = p.GetValue<SpAction>("reply").data.Get<bool>("bSuccess"));
+            SpServerCommunicator communicator = (SpServerCommunicator)GameWorld.GetField(PsSessionController.sharedInstance.frontend, "_communicator");
+            object connection = GameWorld.GetField(communicator, "_connection");
+            communicator.TryReconnect();
+            GameWorld.RunUntil(() => reconnected.HasValue);
+            Assert.True(reconnected.Value);
+            Assert.Same(connection, GameWorld.GetField(communicator, "_connection"));
+        }
+
+        [Fact]
         public void LostServerShowsConnectionFailedAndOkGoesBackToLogin()
         {
             TcpListener frontend = new TcpListener(IPAddress.Loopback, 0);
