@@ -45,9 +45,9 @@ class TestLinqAverage : SpTestBtnAction
 			
 			
 			Debug.Log("self implementation");
-			timeBefore			= timeAfter;
-			memoryHeapBefore	= memoryHeapAfter;
-			memoryMonoBefore	= memoryMonoAfter;
+			timeBefore			= Time.realtimeSinceStartup;
+			memoryHeapBefore	= UnityEngine.Profiler.GetMonoHeapSize();
+			memoryMonoBefore	= UnityEngine.Profiler.GetMonoUsedSize();
 			
 			for(int i = 0; i < 100; i++)
 			{
