@@ -55,9 +55,9 @@ class TestParser : SpTestBtnAction
 	protected 	int 		ParseFloat(ref string str, int curCharIndex, out float result)
 	{
 		bool isNegative	= curCharIndex < str.Length && IsMinus(str[curCharIndex]);
-		int temkInt;
-		curCharIndex	= ParseInt(ref str, curCharIndex, out temkInt);	
-		result	= temkInt;
+		int tempInt;
+		curCharIndex	= ParseInt(ref str, curCharIndex, out tempInt);	
+		result	= tempInt;
 
 		bool isPoint	= curCharIndex < str.Length ? str[curCharIndex] == '.' : false;
 		if(isPoint)

@@ -118,9 +118,9 @@ class TestParserCharArray : SpTestBtnAction
 	protected 	int 		ParseFloat(ref char[] array, int curCharIndex, out float result)
 	{
 		bool isNegative	= curCharIndex < array.Length && IsMinus(array[curCharIndex]);
-		int temkInt;
-		curCharIndex	= ParseInt(ref array, curCharIndex, out temkInt);	
-		result	= temkInt;
+		int tempInt;
+		curCharIndex	= ParseInt(ref array, curCharIndex, out tempInt);	
+		result	= tempInt;
 		
 		bool isPoint	= curCharIndex < array.Length ? array[curCharIndex] == '.' : false;
 		if(isPoint)
