@@ -68,7 +68,7 @@ class TestParser : SpTestBtnAction
 			float divider	= isNegative ?	-10 : 10;
 			for(; curCharIndex < str.Length && IsDigit(str[curCharIndex], out digit); curCharIndex++)
 			{
-				result	+= (float)digit / (float)divider;
+				result	+= digit / divider;
 				divider	*= 10;
 			}
 		}

@@ -131,7 +131,7 @@ class TestParserCharArray : SpTestBtnAction
 			float divider	= isNegative ?	-10 : 10;
 			for(; curCharIndex < array.Length && IsDigit(array[curCharIndex], out digit); curCharIndex++)
 			{
-				result	+= (float)digit / (float)divider;
+				result	+= digit / divider;
 				divider	*= 10;
 			}
 		}
