@@ -74,8 +74,7 @@ namespace Belvatix.Scenario
 
         void Stop()
         {
-            var expectedRunResultFlag = true;
-            SpDebug.Assert(_wasRun == expectedRunResultFlag, "illegal call stop for step named - " + gameObject.name);
+            SpDebug.Assert(_wasRun == true, "illegal call stop for step named - " + gameObject.name);
             DeactivateTriggers(_triggersEnd);
             StopStepParts();
             _onStepFinished(this);

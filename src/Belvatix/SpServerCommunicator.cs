@@ -112,7 +112,6 @@ namespace Belvatix.Network
 
         public void Update()
         {
-            bool result = true;
             if (isConnected)
             {
                 SpDebug.Assert(_connection != null, "illegal update. communicator is disconnected");
@@ -123,7 +122,7 @@ namespace Belvatix.Network
                 {
                     SpPackage package = null;
 
-                    bool hasTcpPackages = _connection != null && _connection.hasTcpPackages == result;
+                    bool hasTcpPackages = _connection != null && _connection.hasTcpPackages == true;
                     if (hasTcpPackages)
                     {
                         package = _connection.ReadTcp();
@@ -131,7 +130,7 @@ namespace Belvatix.Network
                         ProcessReadPackage(package);
                     }
 
-                    bool hasUdpPackages = _connection != null && _isUdpSupported && _connection.hasUdpPackages == result;
+                    bool hasUdpPackages = _connection != null && _isUdpSupported && _connection.hasUdpPackages == true;
                     if (hasUdpPackages)
                     {
                         package = _connection.TryReadUdp();

@@ -193,7 +193,6 @@ namespace Belvatix.Network
 
         private void EstablishConnection(string host, int port, ConnectionType conType)
         {
-            bool true_t = true;
             connectionType = conType;
             _connectionState = ConnectionState.Connecting;
             LogMessage("Connecting udp to " + host + ":" + port + ", Connection type:" + conType);
@@ -252,7 +251,7 @@ namespace Belvatix.Network
                     if (result.Length > 0)
                     {
                         string ackResp = Encoding.UTF8.GetString(result);
-                        SpDebug.Assert(ackResp.Equals("ACK") == true_t, "illegal response to udp syn - " + ackResp);
+                        SpDebug.Assert(ackResp.Equals("ACK") == true, "illegal response to udp syn - " + ackResp);
 
                         SendBytes(Encoding.UTF8.GetBytes("ACK"));
                         _connectionState = ConnectionState.Connected;
