@@ -27,7 +27,7 @@ namespace Belvatix.Audio
         {
             //Initialize AudioController.
             transform.position = Camera.main.transform.position;
-            _audioController = ((GameObject) Instantiate(_audioControllerPrefab.gameObject, transform.position, Quaternion.identity)).GetComponent<SpAudioController>();
+            _audioController = Instantiate(_audioControllerPrefab.gameObject, transform.position, Quaternion.identity).GetComponent<SpAudioController>();
             _audioController.transform.SetParent(transform);
 
 			StartCoroutine (CoLoadVolume());

@@ -136,7 +136,7 @@ namespace Belvatix.Network
                     }
 
                     int availableFreeBufferSpace = BUFFER_SIZE - _bufferValidDataEndIndex;
-                    int bytesToRead = (int)((available <= availableFreeBufferSpace) ? available : availableFreeBufferSpace);
+                    int bytesToRead = (available <= availableFreeBufferSpace) ? available : availableFreeBufferSpace;
 
                     IPEndPoint ip = null;
                     _bufferValidDataEndIndex += _udpClient.Client.Receive(_readBufferBytesActive, _bufferValidDataEndIndex, bytesToRead, SocketFlags.None);

@@ -150,7 +150,7 @@ namespace Belvatix.Network
             }
 
             int availableFreeBufferSpace = _readBufferBytesActive.Length - _bufferValidDataEndIndex;
-            int bytesToRead = (int)((receivedDataSize <= availableFreeBufferSpace) ? receivedDataSize : availableFreeBufferSpace);
+            int bytesToRead = (receivedDataSize <= availableFreeBufferSpace) ? receivedDataSize : availableFreeBufferSpace;
 
             Buffer.BlockCopy(data, 0, _readBufferBytesActive, _bufferValidDataEndIndex, bytesToRead);
             _bufferValidDataEndIndex += bytesToRead;
