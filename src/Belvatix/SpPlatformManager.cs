@@ -247,30 +247,30 @@ namespace Belvatix.Platform
 
             var deviceWidth = wpWidth;
             var deviceHeight = wpHeight;
-            const float MIN_RATION = 0.5f;
-            const float MAX_RATION = 0.75f;
-            var currRation = (float) wpHeight/(float) wpWidth;
-            if (currRation >= MIN_RATION && currRation <= MAX_RATION)
+            const float MIN_RATIO = 0.5f;
+            const float MAX_RATIO = 0.75f;
+            var currRatio = (float) wpHeight/(float) wpWidth;
+            if (currRatio >= MIN_RATIO && currRatio <= MAX_RATIO)
             {
                 // ok, leave as is
             }
             else
             {
-                if (currRation < MIN_RATION)
+                if (currRatio < MIN_RATIO)
                 {
-                    deviceWidth = (int) ((float) wpHeight/MIN_RATION);
+                    deviceWidth = (int) ((float) wpHeight/MIN_RATIO);
                 }
 
-                if (currRation > MAX_RATION)
+                if (currRatio > MAX_RATIO)
                 {
-                    deviceHeight = (int) (MAX_RATION*(float) wpWidth);
+                    deviceHeight = (int) (MAX_RATIO*(float) wpWidth);
                 }
             }
             deviceWidth = Mathf.Max(deviceWidth, 1280);
             deviceHeight = Mathf.Max(deviceHeight, 720);
             _browserWindowWidth = deviceWidth;
             _browserWindowHeight = deviceHeight;
-            Debug.Log(String.Format("cur coeff: {0:f5}, setting width: {1}, height: {2}", currRation, deviceWidth, deviceHeight));
+            Debug.Log(String.Format("cur coeff: {0:f5}, setting width: {1}, height: {2}", currRatio, deviceWidth, deviceHeight));
             SetResolution();
         }
 
