@@ -18,7 +18,7 @@ namespace Belvatix.Network
         private SpSocketBase _udpSocket;
         private GameObject _gameObject;
         private MonoBehaviour _monoBehaviour;
-        private bool _isUpdSupported;
+        private bool _isUdpSupported;
         private SpSocketBase.ConnectionType _connectionType = SpSocketBase.ConnectionType.IPv4;
         private string _debugLogStream = "server_communicator";
 
@@ -30,7 +30,7 @@ namespace Belvatix.Network
             _hostIP = hostIp;
             _hostDomain = hostDomain;
             _port = port;
-            _isUpdSupported = isUdpSupported;
+            _isUdpSupported = isUdpSupported;
             _gameObject = new GameObject("ConnectionCoroutine");
             _monoBehaviour = _gameObject.AddComponent<CoroutineStarter>();
 
@@ -55,7 +55,7 @@ namespace Belvatix.Network
             }
 
             _socket = new SpIpSocket(this);
-            if (_isUpdSupported)
+            if (_isUdpSupported)
             {
                 _udpSocket = new SpUdpSocket(this);
             }
@@ -66,7 +66,7 @@ namespace Belvatix.Network
             get
             {
                 bool isConnected = (_socket.connectionState == ConnectionState.Connected);
-                if (_isUpdSupported)
+                if (_isUdpSupported)
                 {
                     isConnected = isConnected && _udpSocket.connectionState == ConnectionState.Connected;
                 }
@@ -79,7 +79,7 @@ namespace Belvatix.Network
             get
             {
                 bool isFailed = (_socket.connectionState == ConnectionState.Failed);
-                if (_isUpdSupported)
+                if (_isUdpSupported)
                 {
                     isFailed = isFailed || _udpSocket.connectionState == ConnectionState.Failed;
                 }
@@ -108,7 +108,7 @@ namespace Belvatix.Network
             get
             {
                 bool hasPackages = false;
-                if (_isUpdSupported)
+                if (_isUdpSupported)
                 {
                     hasPackages = _udpSocket.hasPackages;
                 }
@@ -145,7 +145,7 @@ namespace Belvatix.Network
         public void Open()
         {
             _socket.Connect(_hostIP, _hostDomain, _port, this._connectionType);
-            if (_isUpdSupported)
+            if (_isUdpSupported)
             {
                 if (_udpSocket.connectionState != ConnectionState.Connected)
                     _udpSocket.Connect(_hostIP, _hostDomain, _port, this._connectionType);
@@ -154,13 +154,13 @@ namespace Belvatix.Network
 
         public void Close(bool isTemporary)
         {
-            if (_socket.connectionState != ConnectionState.Connected && !(_isUpdSupported && _udpSocket.connectionState == ConnectionState.Connected))
+            if (_socket.connectionState != ConnectionState.Connected && !(_isUdpSupported && _udpSocket.connectionState == ConnectionState.Connected))
                 return;
 
             UnityEngine.Debug.Log("closing connection");
             _socket.Disconnect();
 
-            if (_isUpdSupported && !isTemporary)
+            if (_isUdpSupported && !isTemporary)
             {
                 _udpSocket.Disconnect();
             }
@@ -171,7 +171,7 @@ namespace Belvatix.Network
 
         public void TrySendUdp(string data)
         {
-            if (_isUpdSupported)
+            if (_isUdpSupported)
             {
                 bool isSent = false;
                 try
@@ -235,7 +235,7 @@ namespace Belvatix.Network
         public SpPackage TryReadUdp()
         {
             SpPackage command = null;
-            if (_isUpdSupported)
+            if (_isUdpSupported)
             {
                 command = _udpSocket.Read(false);
                 if (command == null)
@@ -249,7 +249,7 @@ namespace Belvatix.Network
         public void Update()
         {
             _socket.Update();
-            if (_isUpdSupported)
+            if (_isUdpSupported)
             {
                 _udpSocket.Update();
             }
