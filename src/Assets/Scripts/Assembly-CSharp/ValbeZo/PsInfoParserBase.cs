@@ -79,7 +79,7 @@ namespace ValbeZo
 				float pointPartPosDelimeter = isNegative ? -10 : 10;
 				while (curCharIndex < str.Length && IsDigit(str[curCharIndex], out digit))
 				{
-					result += digit / (float) pointPartPosDelimeter;
+					result += digit / pointPartPosDelimeter;
 					pointPartPosDelimeter *= 10;
 					curCharIndex++;
 				}

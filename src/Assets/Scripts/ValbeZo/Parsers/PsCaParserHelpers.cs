@@ -95,7 +95,7 @@ namespace ValbeZo {
                 int digit = 0;
                 float divider = result >= 0 && !isNegative ? 10 : -10;
                 while (curCharIndex < curDataLength && IsDigit(array[curCharIndex], out digit)) {
-                    result += digit / (float) divider;
+                    result += digit / divider;
                     divider *= 10;
                     ++curCharIndex;
                 }
