@@ -125,10 +125,9 @@ namespace ValbeZo
 
 		private void CalcPositions()
 		{
-			bool extrapolationIsOn = true;
 			float percent = CalcFactor();
 		
-			if (!_isDead && _isActive == extrapolationIsOn)
+			if (!_isDead && _isActive)
 			{
 				_curPos = Vector3.LerpUnclamped(_lerpStartPos, _lerpTargetPos, percent);
 				_transformToLerp.position = _curPos;

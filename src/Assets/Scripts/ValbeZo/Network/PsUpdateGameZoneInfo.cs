@@ -311,7 +311,6 @@ namespace ValbeZo
 		}
 
 		public void TryResolveAddRemoveConflicts () {
-			const bool TRUE = true;
 			_blobsAddedDict.Clear();
 			for (int i = 0; i < blobsAddedCount; i++) {
 				_blobsAddedDict.Add(_blobsAdded[i].id, blobsAdded[i]);
@@ -323,7 +322,7 @@ namespace ValbeZo
 			_tempIds.Clear();
 			for (int i = 0; i < blobsAddedCount; i++) {
 				int id = _blobsAdded[i].id;
-				if (_blobsRemovedDict.ContainsKey(id) == TRUE) {
+				if (_blobsRemovedDict.ContainsKey(id)) {
 					_tempIds.Add(id);
 				}
 			}
@@ -345,7 +344,7 @@ namespace ValbeZo
 			_tempIds.Clear();
 			for (int i = 0; i < planktonAddedCount; i++) {
 				int key = _planktonAdded[i].uniqueKey;
-				if (_planktonRemovedDict.ContainsKey(key) == TRUE) {
+				if (_planktonRemovedDict.ContainsKey(key)) {
 					_tempIds.Add(key);
 				}
 			}
@@ -365,8 +364,7 @@ namespace ValbeZo
 		/// </summary>
 		public void BlendWithInfo(PsUpdateGameZoneInfo other)
 		{
-			const bool TRUE = true;
-			SpDebug.Assert(_isPreparedForBlendWithOtherInfos == TRUE, "info was not prepared for blending with other infos");
+			SpDebug.Assert(_isPreparedForBlendWithOtherInfos, "info was not prepared for blending with other infos");
 
 			for (int i = 0; i < other.blobsAddedCount; i++)
 			{

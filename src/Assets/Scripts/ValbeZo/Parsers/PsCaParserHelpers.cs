@@ -112,8 +112,6 @@ namespace ValbeZo {
 
 
         public static void ParseBlobsInfo(ref char[] charArray, int curDataLength, ref char[] tagChars, List<PsUpdateGameZoneInfo.BlobInfo> listToSave, ref int parsedInfoCount) {
-            bool parsedAsFloat = true;
-            
             int startIndex, endIndex;
             FindInfoIndexesForTag(ref charArray, curDataLength, ref tagChars, out startIndex, out endIndex);
             
@@ -168,7 +166,7 @@ namespace ValbeZo {
                 curParsingPosition = ParseFloat(ref charArray, curDataLength, curParsingPosition, out floatRes, out wasParsedAsFloat);
                 curParsingPosition = SkipAllSeparatorChars(ref charArray, curDataLength, curParsingPosition, ';');
                 pos.y = floatRes;
-                bool hasPos = wasParsed || wasParsedAsFloat == parsedAsFloat;
+                bool hasPos = wasParsed || wasParsedAsFloat;
                 if (hasPos) {
                     listToSave[listIndex].positionDelta = pos;
                 }
