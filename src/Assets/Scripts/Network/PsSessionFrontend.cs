@@ -114,7 +114,7 @@ namespace ValbeZo
 
             SpAction reply = param.GetValue<SpAction>("reply");
             AuthResult result = (AuthResult)reply.data.Get<int>("iResult");
-            _clientSessionGuid = ((int)result == 0) ? reply.data.Get<string>("sSessionGuid") : string.Empty;
+            _clientSessionGuid = (result == AuthResult.Success) ? reply.data.Get<string>("sSessionGuid") : string.Empty;
         
             SpEventDispatcher.sharedInstance.Send("on_auth_result", "auth_result", result, "guid", _clientSessionGuid);
         }
