@@ -49,11 +49,11 @@ namespace ValbeZo {
 				
 				curCharIndex = ValbeZo.PsCaParserHelpers.ParseInt(ref charArray, curDataLength, curCharIndex, out intRes, out wasParsed);
 				curCharIndex = ValbeZo.PsCaParserHelpers.SkipAllSeparatorChars(ref charArray, curDataLength, curCharIndex, ';');
-				int sexVal = intRes;
+				int placeVal = intRes;
 				
 				curCharIndex = ValbeZo.PsCaParserHelpers.ParseBool(ref charArray, curDataLength, curCharIndex, out boolRes, out wasParsed);
 				curCharIndex = ValbeZo.PsCaParserHelpers.SkipAllSeparatorChars(ref charArray, curDataLength, curCharIndex, ';');
-				bool isInGame = boolRes;
+				bool isVip = boolRes;
 				
 				
 				string playerName = string.Empty;
@@ -64,7 +64,7 @@ namespace ValbeZo {
 				
 				bool isThisClient = playerIdVal == _clientId;
 				
-				LeaderBoardPlayerInfo newInfo = new LeaderBoardPlayerInfo(playerIdVal, playerName, scoreVal, isThisClient, sexVal, isInGame);
+				LeaderBoardPlayerInfo newInfo = new LeaderBoardPlayerInfo(playerIdVal, playerName, scoreVal, isThisClient, placeVal, isVip);
 				_listToSave.Add(newInfo);
 				
 				curCharIndex = ValbeZo.PsCaParserHelpers.FindNextChar(ref charArray, curDataLength, curCharIndex, '#');
