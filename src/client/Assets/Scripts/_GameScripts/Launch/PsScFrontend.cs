@@ -567,9 +567,9 @@ namespace ValbeZo
         /// </param>
         private void OnNeedFeSendInviteToFriend(SpEventParam param)
         {
-            var swapFriendIds = param.GetValue<PsUserSettings>("inviteToFriend");
-            SpDebug.Assert(swapFriendIds != null, "cannot find PsShopSlot as event param");
-            SendAction(new ActionFeGameInvite(0, swapFriendIds.itemId, 0, 1));
+            var friendSettings = param.GetValue<PsUserSettings>("inviteToFriend");
+            SpDebug.Assert(friendSettings != null, "cannot find PsShopSlot as event param");
+            SendAction(new ActionFeGameInvite(0, friendSettings.itemId, 0, 1));
         }
 
         private void OnChangeLanguage(SpEventParam param)
