@@ -44,32 +44,32 @@ namespace ValbeZo
 		protected override void DoParseNewByteArray(ref char[] charArray, int curDataLength, bool isPacked)
 		{
 			int tick = 0;
-			bool wasValueCut = false;
+			bool wasParsed = false;
 		
 			char[] tagChars = !isPacked ? _tickNumberTagChars : _tickNumberTagCharsPacked;
 			int start;
 			int end;
 			PsCaParserHelpers.FindInfoIndexesForTag(ref charArray, curDataLength, ref tagChars, out start, out end);
-			PsCaParserHelpers.ParseInt(ref charArray, curDataLength, start, out tick, out wasValueCut);
+			PsCaParserHelpers.ParseInt(ref charArray, curDataLength, start, out tick, out wasParsed);
 			PsUpdateGameZoneInfo info = _updateInfoManager.InfoForTickNumber(tick);
 			if (info != null)
 			{
 				tagChars = !isPacked ? _viewOriginXTagChars : _viewOriginXTagCharsPacked;
 				PsCaParserHelpers.FindInfoIndexesForTag(ref charArray, curDataLength, ref tagChars, out start, out end);
 				float viewOriginX;
-				PsCaParserHelpers.ParseFloat(ref charArray, curDataLength, start, out viewOriginX, out wasValueCut);
+				PsCaParserHelpers.ParseFloat(ref charArray, curDataLength, start, out viewOriginX, out wasParsed);
 				info.viewOriginX = viewOriginX;
 			
 				tagChars = !isPacked ? _viewOriginYTagChars : _viewOriginYTagCharsPacked;
 				PsCaParserHelpers.FindInfoIndexesForTag(ref charArray, curDataLength, ref tagChars, out start, out end);
 				float viewOriginY;
-				PsCaParserHelpers.ParseFloat(ref charArray, curDataLength, start, out viewOriginY, out wasValueCut);
+				PsCaParserHelpers.ParseFloat(ref charArray, curDataLength, start, out viewOriginY, out wasParsed);
 				info.viewOriginY = viewOriginY;
 			
 				tagChars = !isPacked ? _viewScaleTagChars : _viewScaleTagCharsPacked;
 				PsCaParserHelpers.FindInfoIndexesForTag(ref charArray, curDataLength, ref tagChars, out start, out end);
 				float viewScale;
-				PsCaParserHelpers.ParseFloat(ref charArray, curDataLength, start, out viewScale, out wasValueCut);
+				PsCaParserHelpers.ParseFloat(ref charArray, curDataLength, start, out viewScale, out wasParsed);
 				info.viewScale = viewScale;
 
 				_lastViewPortScale = info.viewScale;
