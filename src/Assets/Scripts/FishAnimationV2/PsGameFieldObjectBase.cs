@@ -6,7 +6,7 @@ namespace ValbeZo
     internal class PsGameFieldObjectBase : MonoBehaviour
     {
         public FieldObjectType type { get; set; }
-        private Transform _cashedTransform;
+        private Transform _cachedTransform;
 
         [SerializeField]
         private Transform[] _scalableObjects;
@@ -17,15 +17,15 @@ namespace ValbeZo
         public float physicsRadius { get; private set; }
         private Coroutine _coSetRadius;
 
-        public Transform cashedTransform
+        public Transform cachedTransform
         {
             get
             {
-                if (_cashedTransform == null)
+                if (_cachedTransform == null)
                 {
-                    _cashedTransform = transform;
+                    _cachedTransform = transform;
                 }
-                return _cashedTransform;
+                return _cachedTransform;
             }
         }
 

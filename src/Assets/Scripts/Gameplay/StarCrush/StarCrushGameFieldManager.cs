@@ -641,7 +641,7 @@ namespace ValbeZo
 
             for (int i = 0; i < _clientBlobIds.Count; i++)
             {
-                Vector3 clientBlobPos = _sceneBlobs[_clientBlobIds[i]].cashedTransform.position;
+                Vector3 clientBlobPos = _sceneBlobs[_clientBlobIds[i]].cachedTransform.position;
 
                 if (clientBlobPos.x > clientBoundsMaxX)
                 {
@@ -751,7 +751,7 @@ namespace ValbeZo
                 {
                     Vector3 blobAddedPosition = info.blobsAdded[i].positionDelta / 100f;
                     blobAddedPosition.z = 0.5f;
-                    newObjectBase.cashedTransform.position = blobAddedPosition;
+                    newObjectBase.cachedTransform.position = blobAddedPosition;
                 }
 
                 _sceneBlobs.Add(curBlobInfo.id, newObjectBase);
@@ -788,7 +788,7 @@ namespace ValbeZo
                         blobModifiedPosition.z = 0.5f;
                         _lerpManager.AddOrModifyLerpTask(
                             curBlobId,
-                            _sceneBlobs[curBlobId].cashedTransform,
+                            _sceneBlobs[curBlobId].cachedTransform,
                             blobModifiedPosition,
                             timeToNextUpdate,
                             _currCorrection.curCorrectionVect,
@@ -938,19 +938,19 @@ namespace ValbeZo
                     PsPlankton curPlankton = _scenePlankton[uKey];
                     if (curPlankton != null)
                     {
-                        curPlankton.cashedTransform.position = initPosition;
+                        curPlankton.cachedTransform.position = initPosition;
                     }
                     else
                     {
                         curPlankton = (PsPlankton)_objectsPool.GetGameFieldObject(FieldObjectType.PsPlankton, true);
-                        curPlankton.cashedTransform.position = initPosition;
+                        curPlankton.cachedTransform.position = initPosition;
                         _scenePlankton[uKey] = curPlankton;
                     }
                 }
                 else
                 {
                     PsPlankton curPlankton = (PsPlankton)_objectsPool.GetGameFieldObject(FieldObjectType.PsPlankton, true);
-                    curPlankton.cashedTransform.position = initPosition;
+                    curPlankton.cachedTransform.position = initPosition;
                     _scenePlankton.Add(uKey, curPlankton);
                 }
             }
@@ -988,7 +988,7 @@ namespace ValbeZo
                 {
                     _lerpManager.AddOrModifyLerpTask(
                         uKey,
-                        _scenePlankton[uKey].cashedTransform,
+                        _scenePlankton[uKey].cachedTransform,
                         planktonModifiedPosition,
                         timeToNextUpdate,
                         Vector3.zero,

@@ -65,8 +65,8 @@ namespace ValbeZo
                 var go = Object.Instantiate<GameObject>(poolSettings.prefab.gameObject);
                 result = go.GetComponent<PsGameFieldObjectBase>();
                 result.type = t;
-                result.cashedTransform.SetParent(poolSettings.parent, true);
-                result.cashedTransform.position = new Vector3(-10000, -10000);
+                result.cachedTransform.SetParent(poolSettings.parent, true);
+                result.cachedTransform.position = new Vector3(-10000, -10000);
             }
 
             result.gameObject.SetActive(true);
@@ -79,7 +79,7 @@ namespace ValbeZo
             var poolSettings = _poolsDictionary[obj.type];
             poolSettings.objects.Push(obj);
 
-            obj.cashedTransform.position = new Vector3(-10000, -10000);
+            obj.cachedTransform.position = new Vector3(-10000, -10000);
             obj.transform.SetParent(poolSettings.parent , true);
             obj.SetActive(false);
             obj.gameObject.SetActive(false);
