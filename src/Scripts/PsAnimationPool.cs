@@ -50,7 +50,7 @@ namespace ValbeZo {
             }
             else
             {
-                GameObject animGO = (GameObject)Instantiate(poolSettings.prefab.gameObject);
+                GameObject animGO = Instantiate(poolSettings.prefab.gameObject);
                 anim = animGO.GetComponent<PsFishAnimation>();
                 anim.fishType = t;
             }

@@ -238,7 +238,7 @@ namespace ValbeZo
                 _translateVector.y = Mathf.Clamp(_translateVector.y, -transform.GetComponent<RectTransform>().rect.height / 2, transform.GetComponent<RectTransform>().rect.height / 2);
                 _translateVector.z = 0;
                 _inputArrow.transform.localPosition = _translateVector;
-                _inputArrow.transform.localEulerAngles = new Vector3(0, 0, CalcAngle((Vector2)(inputManager.targetMoveVector)));
+                _inputArrow.transform.localEulerAngles = new Vector3(0, 0, CalcAngle(inputManager.targetMoveVector));
             }
             else
             {
@@ -497,12 +497,12 @@ namespace ValbeZo
             if (isImediately)
             {
                 arrow.transform.localPosition = _translateVector;
-                arrow.transform.localEulerAngles = new Vector3(0, 0, CalcAngle((Vector2)(_translateVector)));
+                arrow.transform.localEulerAngles = new Vector3(0, 0, CalcAngle(_translateVector));
             }
             else
             {
                 arrow.transform.localPosition = Vector3.Lerp(arrow.transform.localPosition, _translateVector, Time.deltaTime * 3);
-                arrow.transform.localEulerAngles = new Vector3(0, 0, Mathf.LerpAngle(arrow.transform.localEulerAngles.z, CalcAngle((Vector2)(_translateVector)), Time.deltaTime));
+                arrow.transform.localEulerAngles = new Vector3(0, 0, Mathf.LerpAngle(arrow.transform.localEulerAngles.z, CalcAngle(_translateVector), Time.deltaTime));
             }
         }
 

@@ -101,7 +101,7 @@ namespace ValbeZo
 
         public void SetRealPosition(Vector3 realPos)
         {
-            DebugGameObjectManager.sharedInstance.UpdateDebugGameObject(_id, (Vector2)realPos, radius * 2f);
+            DebugGameObjectManager.sharedInstance.UpdateDebugGameObject(_id, realPos, radius * 2f);
         }
 
         public void TryChangeImmortal(bool isImmortal)
