@@ -197,7 +197,7 @@ namespace ValbeZo {
             foreach (var data in list) {
                 int dataType = data.Get<int>("iDataType");
                 switch (dataType) {
-                    case 0: {
+                    case (int)PsDataTypes.DATA_TYPE_PUBLIC: {
                         IList<SpDataModel> shipSet = data.GetList("ShipSet");
                         foreach (var ship in shipSet) {
                             int shipId = ship.Get<int>("iId");

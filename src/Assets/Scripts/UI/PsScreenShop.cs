@@ -113,7 +113,7 @@ namespace ValbeZo
 
 			CreateShopItems();
 
-			if (_shopType == 0)
+			if (_shopType == ResourceType.MONEY_PREMIUM)
 			{
 				StartCoroutine(CoSetUpScrollRectPosition(coinsNeedCount));
 			}
