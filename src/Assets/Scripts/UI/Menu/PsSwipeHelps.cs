@@ -66,7 +66,6 @@ namespace ValbeZo {
 
 			set {
 
-				int prevIndex = _index;
 				_index = value;
 				if (_index >= _helpsList.Count) {
 					_index = 0;
