@@ -48,11 +48,12 @@ namespace ValbeZo
 
 		protected override void DoStart()
 		{
+			const bool showHostAndFrameRateText = true;
 			_hostText.text = string.Format("Host: {0}, Frame rate: {1}", 
 				SpScriptSingleton<PsStartGameManager>.sharedInstance.curServerHostDomain,
 				Application.targetFrameRate);
 			
-			_hostText.gameObject.SetActive(SpScriptSingleton<PsProfileManager>.sharedInstance.currProfile.cheatsEnabled == true);
+			_hostText.gameObject.SetActive(SpScriptSingleton<PsProfileManager>.sharedInstance.currProfile.cheatsEnabled == showHostAndFrameRateText);
 			ShowFishInfo();
 
             CreateItems();
