@@ -48,12 +48,11 @@ namespace ValbeZo
 
 		protected override void DoStart()
 		{
-			const bool showHostAndFrameRateText = true;
 			_hostText.text = string.Format("Host: {0}, Frame rate: {1}", 
 				SpScriptSingleton<PsStartGameManager>.sharedInstance.curServerHostDomain,
 				Application.targetFrameRate);
 			
-			_hostText.gameObject.SetActive(SpScriptSingleton<PsProfileManager>.sharedInstance.currProfile.cheatsEnabled == showHostAndFrameRateText);
+			_hostText.gameObject.SetActive(SpScriptSingleton<PsProfileManager>.sharedInstance.currProfile.cheatsEnabled);
 			ShowFishInfo();
 
             CreateItems();
