@@ -57,7 +57,7 @@ namespace ValbeZo {
 			_ga.LogEvent(eventBuilder);
 		}
 
-		public void LogFistForSessionMenuShow() {
+		public void LogFirstForSessionMenuShow() {
             EventHitBuilder eventBuilder = CreateEvent(CATEGORY_TECH, ACTION_INIT, LABEL_GAME, 0);
 
             SetCDTestId(ref eventBuilder);

@@ -82,7 +82,7 @@ namespace ValbeZo {
                 bool isMainMenuFirstShow = showedScreenId.Equals("MainMenu") && (_isMainMenuAlreayShown == false);
                 if (isMainMenuFirstShow) {
                     _isMainMenuAlreayShown = true;
-                    _ga.LogFistForSessionMenuShow();
+                    _ga.LogFirstForSessionMenuShow();
                 }
             }
 		}
