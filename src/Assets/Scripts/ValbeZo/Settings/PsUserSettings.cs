@@ -74,7 +74,7 @@ namespace ValbeZo {
 			return "UserName: " + name + " id: " + itemId;
 		}
 
-		public void SetSeverData(SpDataModel data) {
+		public void SetServerData(SpDataModel data) {
 			name = data.Get<string>("sName");
 			level = data.Get<int>("iLevel");
 			onlineStatus = (OnlineStatus)data.Get<int>("iStatus");

@@ -30,7 +30,7 @@ namespace ValbeZo {
 			foreach (SpDataModel player in data.GetList("PlayerSet")) {
 				PsUserSettings user;
 				if (_users.TryGetValue(player.Get<string>("sGuid"), out user)) {
-					user.SetSeverData(player);
+					user.SetServerData(player);
 				}
 			}
 			SpEventDispatcher.sharedInstance.Send("on_players_status_changed", false);
