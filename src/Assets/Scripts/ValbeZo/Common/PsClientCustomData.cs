@@ -173,8 +173,8 @@ namespace ValbeZo {
 		void TryParseChangeName(JSONObject obj) {
 			_changeName = false;
 			if (obj.HasField(KEY_CHANGE_NAME)) {
-				JSONObject vipObj = obj[KEY_CHANGE_NAME];
-				_changeName = vipObj.b;
+				JSONObject changeNameObj = obj[KEY_CHANGE_NAME];
+				_changeName = changeNameObj.b;
 			}
 		}
 
