@@ -115,7 +115,7 @@ namespace ValbeZo
                     if(message == null)
                     {
                         GameObject messageGO =
-                            (GameObject) Instantiate(Resources.Load<GameObject>("prefabs/dialogs/components/Message"));
+                            Instantiate(Resources.Load<GameObject>("prefabs/dialogs/components/Message"));
                         message = messageGO.GetComponent<TextMesh>();
                     }
                     message.text = SpScriptSingleton<PsLocalization>.sharedInstance["connection_attempt"] + " " + (connectionAttempt + 1).ToString();

@@ -285,7 +285,7 @@ namespace ValbeZo
 
                 if (screen.type == type)
                 {
-                    res = (PsUiScreen) Object.Instantiate(screen.gameObject).GetComponent<PsUiScreen>();
+                    res = Object.Instantiate(screen.gameObject).GetComponent<PsUiScreen>();
                     SetScreenParent(res);
                     break;
                 }
