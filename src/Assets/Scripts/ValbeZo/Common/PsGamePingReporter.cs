@@ -38,9 +38,8 @@ namespace ValbeZo {
         }
 
         public void BeginHandle() {
-            bool isReady = true;
             Debug.Log("begin handle");
-            SpDebug.Assert(isReady == _isInit, "cannot begin handle pings without init");
+            SpDebug.Assert(_isInit, "cannot begin handle pings without init");
 
             _isHandling = true;
             _lastReportTime = Time.realtimeSinceStartup;
@@ -48,9 +47,8 @@ namespace ValbeZo {
         }
 
         public void StopHandle() {
-            bool isReady = true;
             Debug.Log("stop handle");
-            SpDebug.Assert(isReady == _isInit, "cannot begin handle pings without init");
+            SpDebug.Assert(_isInit, "cannot begin handle pings without init");
             _isHandling = false;
         }
 
