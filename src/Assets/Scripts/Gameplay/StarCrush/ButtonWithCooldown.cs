@@ -264,12 +264,11 @@ namespace ValbeZo
 
         private void ProcessBoostStatus()
         {
-            bool isNeededDualStatus = true;
             bool abilityActivated = _boostActive && (_cooldownActive == false);
             {
                 if (_realBoostType == BoostType.CShipBoostSlowRocket || _realBoostType == BoostType.CShipBoostFirework)
                 {
-                    abilityActivated = _cooldownActive == isNeededDualStatus;
+                    abilityActivated = _cooldownActive;
                 }
             }
 
