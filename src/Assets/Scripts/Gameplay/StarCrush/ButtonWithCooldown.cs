@@ -275,7 +275,7 @@ namespace ValbeZo
             if (abilityActivated == true)
                 OnAbilityActivate();
 
-            bool abilityDeactivated = _boostActive == false && _cooldownActive == isNeededDualStatus;
+            bool abilityDeactivated = _boostActive == false && _cooldownActive == true;
 
             if (abilityDeactivated == true)
                 OnAbilityDeactivate();
