@@ -116,7 +116,7 @@ namespace ValbeZo{
 			{
 				if(_obj == null)
 				{
-					_obj = MonoBehaviour.Instantiate(prefab, _pos, Quaternion.identity) as GameObject; 
+					_obj = MonoBehaviour.Instantiate(prefab, _pos, Quaternion.identity);
 					_obj.transform.localScale = new Vector3(radius / 50f, radius / 50f, 0);
 				}
 			}
